@@ -1,0 +1,17 @@
+using Android.Runtime;
+
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("PelreRa.Droid.Resource", IsApplication=true)]
+
+namespace PelreRa.Droid
+{
+	
+	
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
+	public partial class Resource
+	{
+		static Resource()
+		{
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+	}
+}
