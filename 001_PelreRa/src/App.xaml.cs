@@ -10,14 +10,11 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using PelreRa.Models;
 using PelreRa.Pages;
-using PelreRa.Resx;
 using PelreRa.Helpers;
 using PelreRa.Classes;
 using PelreRa.Classes.Themes;
 using PelreRa.Views;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
-using PelreRa.Popups;
 
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Crashes;
@@ -237,8 +234,8 @@ namespace PelreRa
             if (SettingView != null)
             {
                 // The status is read at once, then the loop stopped in OnSleep is restarted.
-                SettingView.ForceReadSystemBluetoothStatus();
-                SettingView.SetReadSystemBluetoothStatusLoop();
+                SettingView.ForceReadSystemBluetoothStatus(true);
+                SettingView.SetReadSystemBluetoothStatusLoop(true);
 
                 // A scan starts only when no device is connected.
                 if (BTDeviceBLEHelper.BTdeviceConnected == null)
@@ -264,7 +261,7 @@ namespace PelreRa
             // This runs on the first launch of each installed version, or when KEY_RESET_SETTING
             // is 1. SetFirstStartValues writes it back to "0", so a reset runs once.
             if (VersionTracking.IsFirstLaunchForCurrentVersion ||
-                AppSettingsHelper.GetIntSetting(AppSettingsHelper.KEY_RESET_SETTING, defaultvalue: 0) == 1)
+                AppSettingsHelper.GetIntSetting(AppSettingsHelper.KEY_RESET_SETTING, defaultValue: 0) == 1)
             {
                 // No previous version means a fresh install rather than an update; a reset on an
                 // updated install is not a fresh install.

@@ -7,7 +7,7 @@ namespace PelreRa.Helpers
   /// <summary>
   /// Classe helper per i setting
   /// </summary>
-    internal static class AppSettingsHelper
+    public static partial class AppSettingsHelper
     {
       // CHIAVI  ----------------------------------------------------------
         public static string KEY_LAST_SWITCHBOARD_VERSION_CONNECTED = "key_last_switchboard_version_connected";

@@ -12,19 +12,8 @@ namespace PelreRa.Helpers
     /// Static access point for values kept on the phone between launches; every value is stored and
     /// read back as a string.
     /// </summary>
-    public static class AppSettingsHelper
+    public static partial class AppSettingsHelper
     {
-        #region App Settings
-
-        public static ISettings AppSettings
-        {
-            get
-            {
-                return CrossSettings.Current;
-            }
-        }
-        #endregion
-
         #region Key Names
 
 
@@ -33,10 +22,6 @@ namespace PelreRa.Helpers
 
         public const string KEY_BLUETOOTH_LAST_SSID = "Bluetooth_last_ssid";
         public const string KEY_BLUETOOTH_LAST_GUID = "Bluetooth_last_guid";
-        public const string KEY_AIR_TEMPERATURE = "Air_Temperature_value";
-        public const string KEY_FUEL_QUALITY = "Fuel_Quality_Value";
-        public const string KEY_HYGROMETRIC_RATE = "Hygrometric_Rate_value";
-        public const string KEY_HEATING = "Heating_value";
         public const string KEY_TYRE_INFLATION = "Tyre_Inflation_value";
         public const string KEY_WEIGHT_DRIVER = "Weight_driver_value";
         public const string KEY_DEMO_MODE = "Demo_mode";
@@ -118,22 +103,6 @@ namespace PelreRa.Helpers
             }
         }
 
-        /// <summary>
-        /// Adds the key if it is absent, otherwise overwrites the stored value.
-        /// </summary>
-        public static void SetStringSetting(string sKey, string sValue)
-        {
-            AppSettings.AddOrUpdateValue(sKey, sValue);
-        }
-        /// <summary>
-        /// Returns "" rather than null when the key has never been written, so callers can test
-        /// with string.IsNullOrEmpty.
-        /// </summary>
-        public static string GetStringSetting(string sKey)
-        {
-            string sValue = AppSettings.GetValueOrDefault(sKey, "");
-            return sValue;
-        }
 
 
 

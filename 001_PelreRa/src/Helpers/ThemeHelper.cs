@@ -46,9 +46,9 @@ namespace PelreRa.Helpers
             return source;
         }
 
-        public static object GetThemeConfFromDisk<T>(string reqName, string themeName)
+        public static T GetThemeConfFromDisk<T>(string reqName, string themeName) where T : class
         {
-            object response = null;
+            T response = null;
             try
             {
                 string themePath = GetThemePath(themeName);

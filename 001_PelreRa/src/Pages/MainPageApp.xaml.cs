@@ -9,7 +9,6 @@ using PelreRa.Helpers;
 using PelreRa.Views;
 using PelreRa.ViewModels;
 using Xamarin.Forms.Internals;
-using PelreRa.Exceptions;
 using System.Threading.Tasks;
 using System.Threading;
 using Newtonsoft.Json;
@@ -18,13 +17,11 @@ using System.IO;
 using PelreRa.Interfaces;
 using Newtonsoft.Json.Linq;
 using System.Net;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Microsoft.AppCenter.Crashes;
 using Plugin.BLE.Abstractions;
 
 namespace PelreRa.Pages
 {
-    [XamlFilePath("Pages\\MainPageApp.xaml")]
     public partial class MainPageApp : ContentPage
     {
         private ScrollView _devicesView;

@@ -3,7 +3,6 @@ using PelreRa.Classes;
 using PelreRa.Helpers;
 using PelreRa.Pages;
 using Newtonsoft.Json;
-using Rg.Plugins.Popup.Extensions;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
@@ -161,7 +160,7 @@ namespace PelreRa.Views
             // "norrivan_app". In every other case, including when nothing is stored, it stays true.
             bool norrivan2Config = true;
             ButtonRailImage.BorderColor = (Color)Application.Current.Resources["RedMainColor"];
-            ButtonRailImage.BorderColor = Color.Transparent;
+            ButtonTurboImage.BorderColor = Color.Transparent;
 
             if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == "norrivan_app")
                 norrivan2Config = false;
@@ -175,7 +174,7 @@ namespace PelreRa.Views
         {
             bool norrivan2Config = true;
             ButtonRailImage.BorderColor = Color.Transparent;
-            ButtonRailImage.BorderColor = (Color)Application.Current.Resources["RedMainColor"];
+            ButtonTurboImage.BorderColor = (Color)Application.Current.Resources["RedMainColor"];
 
             if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == "norrivan_app")
                 norrivan2Config = false;

@@ -3,15 +3,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
-using PelreRa.Controller;
-using PelreRa.Resources;
 using PelreRa.ViewModels;
 using PelreRa.Services;
 using PelreRa.Models;
 
 namespace PelreRa.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ConfigCustomView : ContentView
 	{
 		private Grid gridButtonRail;

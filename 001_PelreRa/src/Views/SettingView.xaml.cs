@@ -485,7 +485,7 @@ namespace PelreRa.Views
                     File.Delete(directoryPath);
                 }
 
-                ((App)Xamarin.Forms.Application.Current).WriteLocalDefaultSkin(forceRewrite: true);
+                ((App)Xamarin.Forms.Application.Current).WriteLocalDefaultSkin(firstInstall: true);
 
                 var closeAppObj = DependencyService.Get<ICloseApplication>();
                 closeAppObj.closeApplication();

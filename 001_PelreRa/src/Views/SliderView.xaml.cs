@@ -92,7 +92,7 @@ namespace PelreRa.Views
                     VerticalOptions = LayoutOptions.Start
                 };
                 // Labels go in row 1 of the scale grid; row 0 is left empty.
-                GridScaleContainer.Children.Add(label, column: i, row: 1);
+                GridScaleContainer.Children.Add(label, i, 1);
             }
         }
         #endregion

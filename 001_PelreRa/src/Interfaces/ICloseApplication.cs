@@ -1,0 +1,7 @@
+namespace PelreRa.Interfaces
+{
+    public interface ICloseApplication
+    {
+        void closeApplication();
+    }
+}
