@@ -102,6 +102,8 @@ namespace PelreRa
                     AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_DEMO_ACTIVE, "1");
                     _mainPage.ShowHome();
                 }
+                // The choice is made; no board is bound yet, so later starts scan for one.
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_SWITCHBOARD_BOUNDED, "0");
             }
             else
             {

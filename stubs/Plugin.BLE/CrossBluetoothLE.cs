@@ -11,7 +11,29 @@ namespace Plugin.BLE
 {
     public static class CrossBluetoothLE
     {
-        public static IBluetoothLE Current { get; } = new BluetoothLE();
+        public static IBluetoothLE Current => Simulator.Bluetooth;
+    }
+
+    /// <summary>
+    /// The phone's controls of this stand-in: its Bluetooth switch and the board's power.
+    /// </summary>
+    public static class Simulator
+    {
+        internal static readonly BluetoothLE Bluetooth = new BluetoothLE();
+
+        public static void SetBluetooth(bool on)
+        {
+            if (on == Bluetooth.IsOn)
+                return;
+            Bluetooth.ChangeState(on ? BluetoothState.TurningOn : BluetoothState.TurningOff);
+            Bluetooth.ChangeState(on ? BluetoothState.On : BluetoothState.Off);
+            Console.WriteLine("phone: bluetooth " + (on ? "on" : "off"));
+        }
+
+        public static void SetBoardPower(bool on)
+        {
+            Console.WriteLine("phone: no board in range");
+        }
     }
 
     class BluetoothLE : IBluetoothLE
@@ -22,6 +44,13 @@ namespace Plugin.BLE
         public bool IsAvailable => true;
         public bool IsOn => State == BluetoothState.On;
         public IAdapter Adapter { get; } = new Adapter();
+
+        internal void ChangeState(BluetoothState state)
+        {
+            var old = State;
+            State = state;
+            StateChanged?.Invoke(this, new BluetoothStateChangedArgs(old, state));
+        }
     }
 
     class Adapter : IAdapter

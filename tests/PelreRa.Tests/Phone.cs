@@ -1,5 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Newtonsoft.Json;
 
 namespace PelreRa.Tests
 {
@@ -19,9 +26,152 @@ namespace PelreRa.Tests
 
         public string Documents => System.IO.Path.Combine(Path, "Documents");
 
+        public Dictionary<string, string> Settings =>
+            JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(System.IO.Path.Combine(Path, "settings.json")));
+
+        public void WriteSettings(Dictionary<string, string> settings, params string[] versionsLaunched)
+        {
+            File.WriteAllText(System.IO.Path.Combine(Path, "settings.json"), JsonConvert.SerializeObject(settings));
+            File.WriteAllText(System.IO.Path.Combine(Path, "versions.json"), JsonConvert.SerializeObject(versionsLaunched));
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(Path, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>
+    /// The phone stand-in (stubs/Host) run as its own process on a phone folder, driven by typed
+    /// lines as a user drives it. Each line is answered by the screen and a line holding "&gt;".
+    /// </summary>
+    public sealed class Phone : IDisposable
+    {
+        static readonly TimeSpan Patience = TimeSpan.FromSeconds(30);
+
+        readonly Process _process;
+        readonly StringBuilder _output = new StringBuilder();
+        int _answers, _linesSent, _read;
+        bool _ended;
+
+        public Phone(PhoneFolder folder, params (string Name, string Value)[] environment)
+        {
+            var start = new ProcessStartInfo("dotnet", $"\"{System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" \"{folder.Path}\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            start.Environment["LANG"] = "en_US.UTF-8";
+            foreach (var (name, value) in environment)
+                start.Environment[name] = value;
+            _process = Process.Start(start);
+            _process.OutputDataReceived += (sender, e) => Received(e.Data);
+            _process.ErrorDataReceived += (sender, e) => Received(e.Data);
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            Screen = WaitForAnswer();
+        }
+
+        /// <summary>
+        /// What the phone showed in answer to the last line.
+        /// </summary>
+        public string Screen { get; private set; }
+
+        public string Output { get { lock (_output) return _output.ToString(); } }
+
+        void Received(string line)
+        {
+            lock (_output)
+            {
+                if (line != null)
+                    _output.AppendLine(line);
+                else
+                    _ended = true;
+                if (line == ">")
+                    _answers++;
+                Monitor.PulseAll(_output);
+            }
+        }
+
+        string WaitForAnswer()
+        {
+            lock (_output)
+            {
+                var deadline = DateTime.UtcNow + Patience;
+                while (_answers <= _linesSent && !_ended)
+                    if (!Monitor.Wait(_output, deadline - DateTime.UtcNow))
+                        throw new TimeoutException("no answer from the phone:\n" + _output);
+                string text = _output.ToString().Substring(_read);
+                _read = _output.Length;
+                return text;
+            }
+        }
+
+        /// <summary>
+        /// Types a line and returns the screen shown in answer.
+        /// </summary>
+        public string Do(string line)
+        {
+            _linesSent++;
+            _process.StandardInput.WriteLine(line);
+            return Screen = WaitForAnswer();
+        }
+
+        /// <summary>
+        /// Touches the control whose line on the screen matches the pattern.
+        /// </summary>
+        public string Tap(string pattern) => Do("tap " + Number(pattern));
+
+        public string Toggle(string pattern) => Do("toggle " + Number(pattern));
+
+        public int Number(string pattern)
+        {
+            var match = Regex.Match(Screen, @"^ *(\d+) [^\n]*" + pattern, RegexOptions.Multiline);
+            if (!match.Success)
+                throw new InvalidOperationException("nothing like " + pattern + " on the screen:\n" + Screen);
+            return int.Parse(match.Groups[1].Value);
+        }
+
+        /// <summary>
+        /// The value shown on the control's line after "name=", such as a rotation; 0 when the
+        /// line shows none.
+        /// </summary>
+        public double Value(string pattern, string name)
+        {
+            Number(pattern);
+            var match = Regex.Match(Screen, pattern + @"[^\n]* " + name + @"=(-?[\d.]+)");
+            return match.Success ? double.Parse(match.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) : 0;
+        }
+
+        /// <summary>
+        /// Waits until the phone has printed text matching the pattern since it started.
+        /// </summary>
+        public void WaitFor(string pattern, int seconds = 30)
+        {
+            lock (_output)
+            {
+                var deadline = DateTime.UtcNow + TimeSpan.FromSeconds(seconds);
+                while (!Regex.IsMatch(_output.ToString(), pattern))
+                    if (_ended || !Monitor.Wait(_output, deadline - DateTime.UtcNow))
+                        throw new TimeoutException("the phone never printed " + pattern + ":\n" + _output);
+            }
+        }
+
+        public bool WaitForExit(int seconds)
+        {
+            bool exited = _process.WaitForExit(seconds * 1000);
+            _process.WaitForExit();
+            return exited;
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+                _process.Kill();
+            _process.WaitForExit();
+            _process.Dispose();
         }
     }
 }
