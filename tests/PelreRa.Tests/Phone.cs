@@ -29,6 +29,20 @@ namespace PelreRa.Tests
         public Dictionary<string, string> Settings =>
             JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(System.IO.Path.Combine(Path, "settings.json")));
 
+        /// <summary>
+        /// Waits until the app has stored the value under the key.
+        /// </summary>
+        public void WaitForSetting(string key, string value, int seconds = 10)
+        {
+            var deadline = DateTime.UtcNow + TimeSpan.FromSeconds(seconds);
+            while (!(Settings.TryGetValue(key, out string stored) && stored == value))
+            {
+                if (DateTime.UtcNow > deadline)
+                    throw new TimeoutException($"{key} never became {value}: {JsonConvert.SerializeObject(Settings)}");
+                Thread.Sleep(100);
+            }
+        }
+
         public void WriteSettings(Dictionary<string, string> settings, params string[] versionsLaunched)
         {
             File.WriteAllText(System.IO.Path.Combine(Path, "settings.json"), JsonConvert.SerializeObject(settings));
@@ -157,6 +171,21 @@ namespace PelreRa.Tests
                     if (_ended || !Monitor.Wait(_output, deadline - DateTime.UtcNow))
                         throw new TimeoutException("the phone never printed " + pattern + ":\n" + _output);
             }
+        }
+
+        /// <summary>
+        /// Shows the screen again every half second until it matches the pattern.
+        /// </summary>
+        public string ShowUntil(string pattern, int seconds = 30)
+        {
+            var deadline = DateTime.UtcNow + TimeSpan.FromSeconds(seconds);
+            while (!Regex.IsMatch(Do(""), pattern))
+            {
+                if (DateTime.UtcNow > deadline)
+                    throw new TimeoutException("the screen never showed " + pattern + ":\n" + Screen);
+                Thread.Sleep(200);
+            }
+            return Screen;
         }
 
         public bool WaitForExit(int seconds)
