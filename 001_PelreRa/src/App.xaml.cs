@@ -183,7 +183,7 @@ namespace PelreRa
                                     var folderDestDemo = tokens.Last();
                                     string pathSaveDemo = pathDemo + "/" + folderDestDemo;
                                     // Downloads run one at a time, each awaited before the next.
-                                    await ThemeHelper.DownloadThemeHandler(folderDestDemo, "https://downloads.example/norrivan-app/skins/zip/" + folderDestDemo + ".zip", pathSaveDemo);
+                                    await ThemeHelper.DownloadThemeHandler(folderDestDemo, AppGlobals.ServerUrl("https://downloads.example/norrivan-app/skins/zip/" + folderDestDemo + ".zip"), pathSaveDemo);
                                 }
                             }
                         }
@@ -198,7 +198,7 @@ namespace PelreRa
                                     string[] tokens = dir.Split(new[] { '/' });
                                     var folderDestReal = tokens.Last();
                                     string pathSaveReal = pathReal + "/" + folderDestReal;
-                                    await ThemeHelper.DownloadThemeHandler(folderDestReal, "https://downloads.example/norrivan-app/skins/zip/" + folderDestReal + ".zip", pathSaveReal);
+                                    await ThemeHelper.DownloadThemeHandler(folderDestReal, AppGlobals.ServerUrl("https://downloads.example/norrivan-app/skins/zip/" + folderDestReal + ".zip"), pathSaveReal);
                                 }
                             }
                         }
@@ -414,6 +414,8 @@ namespace PelreRa
                         if (!string.IsNullOrEmpty(keyMap))
                         {
                             await CheckMapCodeAsync(keyMap);
+                            // Only a code whose map was downloaded is stored; otherwise ask again.
+                            keyMap = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_CODE_MAP_PERSONALIZED);
                         }
                     }
 
@@ -717,7 +719,7 @@ namespace PelreRa
         private async Task CheckMapCodeAsync(string key)
         {
             HttpClient client = new HttpClient();
-            Uri uri = new Uri("https://downloads.example/norrivan-app/mappe/v3/" + key + ".json");
+            Uri uri = new Uri(AppGlobals.ServerUrl("https://downloads.example/norrivan-app/mappe/v3/" + key + ".json"));
 
             HttpResponseMessage response = await client.GetAsync(uri);
 

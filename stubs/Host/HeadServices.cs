@@ -1,12 +1,24 @@
 using System;
 using PelreRa.Interfaces;
 using Plugin.BLE.Abstractions.Contracts;
+using Xamarin.Forms;
 
 namespace Host
 {
     /// <summary>
     /// The Android head's DependencyService parts, as this phone does them.
     /// </summary>
+    public static class HeadServices
+    {
+        public static void Register()
+        {
+            DependencyService.Register<IMessage, Toast>();
+            DependencyService.Register<ICloseApplication, CloseApplication>();
+            DependencyService.Register<IBTDevice, BTDevice>();
+            DependencyService.Register<IAudioRecognizer, AudioRecognizer>();
+        }
+    }
+
     sealed class Toast : IMessage
     {
         public void ShortAlert(string message) => Console.WriteLine("toast: " + message);

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using PelreRa;
-using PelreRa.Interfaces;
 using PelreRa.Pages;
 using Plugin.BLE;
 using Rg.Plugins.Popup.Services;
@@ -34,10 +33,7 @@ namespace Host
         public void Start()
         {
             Platform.Init(_loop);
-            DependencyService.Register<IMessage, Toast>();
-            DependencyService.Register<ICloseApplication, CloseApplication>();
-            DependencyService.Register<IBTDevice, BTDevice>();
-            DependencyService.Register<IAudioRecognizer, AudioRecognizer>();
+            HeadServices.Register();
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
                 Ask(new Dialog(alert.Title, alert.Message, alert.Accept, alert.Cancel, false, answer => alert.SetResult(answer != null))));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, prompt) =>

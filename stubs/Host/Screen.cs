@@ -114,6 +114,9 @@ namespace Host
                     break;
                 case Button button:
                     line.Append(" \"").Append(button.Text).Append('"');
+                    if (button.BackgroundColor.A > 0)
+                        line.Append(" color=#").Append(((int)(button.BackgroundColor.R * 255)).ToString("X2"))
+                            .Append(((int)(button.BackgroundColor.G * 255)).ToString("X2")).Append(((int)(button.BackgroundColor.B * 255)).ToString("X2"));
                     Actions(line, view.BindingContext, button.Command, Handlers(button, typeof(Button), nameof(Button.Clicked)));
                     break;
                 case ImageButton imageButton:

@@ -114,7 +114,7 @@ namespace PelreRa.Tests
                 phone.Do("bluetooth off");
                 Assert.Equal(-135, phone.Value("#ArrowPressureTurbo", "rotation"));
                 phone.Tap("#BtnSetting");
-                Assert.Contains("#BtnBluetooth \"BLUETOOTH OFF\" [BtnBluetooth_Clicked] (disabled)", phone.Screen);
+                Assert.Matches("#BtnBluetooth \"BLUETOOTH OFF\".*\\(disabled\\)", phone.Screen);
                 phone.Do("bluetooth on");
                 phone.Do("sleep");
                 Assert.Contains("#BtnBluetooth \"SEARCHING...\"", phone.Do("resume"));

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -78,6 +81,9 @@ namespace PelreRa.Tests
                 UseShellExecute = false
             };
             start.Environment["LANG"] = "en_US.UTF-8";
+            // No test reaches the servers named in the code: unless a test starts one, they are
+            // a closed port here.
+            start.Environment["PELRERA_SERVER"] = TestServer.Closed;
             foreach (var (name, value) in environment)
                 start.Environment[name] = value;
             _process = Process.Start(start);
@@ -202,5 +208,95 @@ namespace PelreRa.Tests
             _process.WaitForExit();
             _process.Dispose();
         }
+    }
+
+    /// <summary>
+    /// The server stand-in (stubs/Server), started once for the test run on a free loopback port.
+    /// </summary>
+    public static class TestServer
+    {
+        public const string Closed = "http://127.0.0.1:1";
+
+        static readonly StringBuilder Log = new StringBuilder();
+        static readonly Lazy<string> Started = new Lazy<string>(Start);
+
+        public static string Url => Started.Value;
+
+        /// <summary>
+        /// The requests served so far, one line each: method, path and query, status.
+        /// </summary>
+        public static string Requests { get { lock (Log) return Log.ToString(); } }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static string Start()
+        {
+            string url = "http://127.0.0.1:" + FreePort();
+            var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{System.IO.Path.Combine(AppContext.BaseDirectory, "Server.dll")}\" --urls {url}")
+            {
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            });
+            process.OutputDataReceived += (sender, e) => { lock (Log) Log.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => process.Kill();
+            using (var client = new HttpClient())
+                for (var deadline = DateTime.UtcNow.AddSeconds(30); ; Thread.Sleep(200))
+                {
+                    try
+                    {
+                        if (client.GetAsync(url + "/faq.xml").Result.IsSuccessStatusCode)
+                            return url;
+                    }
+                    catch (AggregateException) when (DateTime.UtcNow < deadline)
+                    {
+                    }
+                }
+        }
+    }
+
+    /// <summary>
+    /// A server that answers every request with one status and counts the requests by path.
+    /// </summary>
+    public sealed class StatusServer : IDisposable
+    {
+        readonly HttpListener _listener = new HttpListener();
+        readonly List<string> _paths = new List<string>();
+
+        public StatusServer(int status)
+        {
+            Url = "http://127.0.0.1:" + TestServer.FreePort();
+            _listener.Prefixes.Add(Url + "/");
+            _listener.Start();
+            new Thread(() =>
+            {
+                while (_listener.IsListening)
+                {
+                    try
+                    {
+                        var context = _listener.GetContext();
+                        lock (_paths) _paths.Add(context.Request.Url.AbsolutePath);
+                        context.Response.StatusCode = status;
+                        context.Response.Close();
+                    }
+                    catch (HttpListenerException)
+                    {
+                    }
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public string Url { get; }
+
+        public int Requests(string path) { lock (_paths) return _paths.Count(p => p == path); }
+
+        public void Dispose() => _listener.Close();
     }
 }

@@ -121,10 +121,11 @@ namespace PelreRa.Tests
         {
             using (var folder = new PhoneFolder())
             {
-                folder.WriteSettings(new Dictionary<string, string> { ["key_last_switchboard_connected"] = "norrivan_app", ["key_switchboard_bounded"] = "0" }, "3.6.3");
+                folder.WriteSettings(new Dictionary<string, string> { ["key_last_switchboard_connected"] = "norrivan_app", ["key_switchboard_bounded"] = "1" }, "3.6.3");
                 using (var phone = new Phone(folder))
                 {
                     phone.Do("000000");
+                    phone.Do("board off");
                     phone.Tap("#BtnSetting");
                     phone.Toggle("#SwtDemo");
                     phone.Tap("#BtnHome");

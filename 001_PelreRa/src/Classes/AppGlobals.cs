@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace PelreRa.Classes
@@ -277,6 +278,18 @@ namespace PelreRa.Classes
         #endregion
 
         #region Url Site
+        /// <summary>
+        /// The one setting for the servers: PELRERA_SERVER, such as "http://127.0.0.1:5080", sends
+        /// every server request there with its path and query kept. Unset, URLs are used as given.
+        /// </summary>
+        public static string ServerUrl(string url)
+        {
+            string server = Environment.GetEnvironmentVariable("PELRERA_SERVER");
+            if (string.IsNullOrEmpty(server))
+                return url;
+            return server.TrimEnd('/') + new Uri(url).PathAndQuery;
+        }
+
         public const string URL_SITE_FAQ = "http://www.vendor-product.example/faq/";
         public const string URL_SITE_FAQ_XML = "http://www.vendor-product.example/faq_maps.xml";
         public const string PRODUCT_NAME = "VendorProduct";

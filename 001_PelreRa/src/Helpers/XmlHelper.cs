@@ -1,3 +1,4 @@
+using PelreRa.Classes;
 using PelreRa.Models;
 using Microsoft.AppCenter.Crashes;
 using System;
@@ -24,7 +25,7 @@ namespace PelreRa.Helpers
                 System.IO.Stream stream;
                 try
                 {
-                    stream = await GetRemoteStream("http://www.faqhost.example/faq.xml");
+                    stream = await GetRemoteStream(AppGlobals.ServerUrl("http://www.faqhost.example/faq.xml"));
                 }
                 catch (HttpRequestException)
                 {

@@ -607,13 +607,13 @@ namespace PelreRa.Pages
                     SkinJson localSkin = JsonConvert.DeserializeObject<SkinJson>(localSkinListContent);
 
                     HttpClient client = new HttpClient();
-                    Uri pathOnlineListSkin = new Uri("https://www.skins-primary.example/app/skins/skins.json");
+                    Uri pathOnlineListSkin = new Uri(AppGlobals.ServerUrl("https://www.skins-primary.example/app/skins/skins.json"));
                     var response = await client.GetAsync(pathOnlineListSkin);
                     // Only a 404 from the first host moves on to the second; any other error
                     // status skips the update without trying it.
                     if (response.StatusCode == HttpStatusCode.NotFound)
                     {
-                        pathOnlineListSkin = new Uri("https://www.skins-fallback.example/app/skins/skins.json");
+                        pathOnlineListSkin = new Uri(AppGlobals.ServerUrl("https://www.skins-fallback.example/app/skins/skins.json"));
                         response = await client.GetAsync(pathOnlineListSkin);
                     }
 

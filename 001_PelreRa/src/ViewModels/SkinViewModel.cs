@@ -299,7 +299,7 @@ namespace PelreRa.ViewModels
                     // folder is not downloaded again.
                     if (!System.IO.Directory.GetDirectories(pathTheme, s.Codice).Any())
                     {
-                        await ThemeHelper.DownloadThemeHandler(s.Codice, "https://www.skins.example/app/skins/zip/" + s.Codice + ".zip");
+                        await ThemeHelper.DownloadThemeHandler(s.Codice, AppGlobals.ServerUrl("https://www.skins.example/app/skins/zip/" + s.Codice + ".zip"));
                         await this.RefreshSkinsAsync();
                     }
                 }
@@ -340,12 +340,12 @@ namespace PelreRa.ViewModels
 
                 string idSwitchboard = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_IDENTIFY_SWITCHBOARD);
                 HttpClient client = new HttpClient();
-                var uri = new Uri("https://www.skins.example/app/skins/check_code.php?udid=" + idSwitchboard + "&code=" + formattedCode);
+                var uri = new Uri(AppGlobals.ServerUrl("https://www.skins.example/app/skins/check_code.php?udid=" + idSwitchboard + "&code=" + formattedCode));
                 var response = await client.GetAsync(uri);
                 // Only a 404 falls back to the mirror. Other failure codes end quietly with no
                 // message shown.
                 if (response.StatusCode == System.Net.HttpStatusCode.NotFound) {
-                    uri = new Uri("https://www.skins-mirror.example/app/skins/check_code.php?udid=" + idSwitchboard + "&code=" + formattedCode);
+                    uri = new Uri(AppGlobals.ServerUrl("https://www.skins-mirror.example/app/skins/check_code.php?udid=" + idSwitchboard + "&code=" + formattedCode));
                     response = await client.GetAsync(uri);
                 }
                 if (response.IsSuccessStatusCode)
@@ -375,7 +375,7 @@ namespace PelreRa.ViewModels
                             {
                                 if (!System.IO.Directory.GetDirectories(pathTheme, skin).Any())
                                 {
-                                    await ThemeHelper.DownloadThemeHandler(skin, "https://www.skins.example/app/skins/zip/" + skin.ToString() + ".zip");
+                                    await ThemeHelper.DownloadThemeHandler(skin, AppGlobals.ServerUrl("https://www.skins.example/app/skins/zip/" + skin.ToString() + ".zip"));
                                 }
                             }
 

@@ -347,14 +347,14 @@ namespace PelreRa.Views
                 var idSwitchboard = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_IDENTIFY_SWITCHBOARD);
 
                 var client = new HttpClient();
-                Uri uri = new Uri("https://www.mapservice.example/norrivan-app/check_code.php?udid=" + idSwitchboard + "&code=" + formattedCode);
+                Uri uri = new Uri(AppGlobals.ServerUrl("https://www.mapservice.example/norrivan-app/check_code.php?udid=" + idSwitchboard + "&code=" + formattedCode));
                 var response = await client.GetAsync(uri);
 
                 // The second host is tried only on 404. Other failure codes skip the check
                 // silently and leave the settings as they were.
                 if (response.StatusCode == HttpStatusCode.NotFound)
                 {
-                    uri = new Uri("https://www.tuneunit.example/norrivan-app/check_code.php?udid=" + idSwitchboard + "&code=" + formattedCode);
+                    uri = new Uri(AppGlobals.ServerUrl("https://www.tuneunit.example/norrivan-app/check_code.php?udid=" + idSwitchboard + "&code=" + formattedCode));
                     response = await client.GetAsync(uri);
                 }
 
