@@ -215,15 +215,15 @@ namespace PelreRa.Tests
         }
 
         [Fact]
-        public void FaqComesFromTheServerElseFromTheBundledList()
+        public async Task FaqComesFromTheServerElseFromTheBundledList()
         {
             Environment.SetEnvironmentVariable("PELRERA_SERVER", TestServer.Url);
-            Assert.Equal("Where do I find the map code?", XmlHelper.LoadFaqsFromXML().Result.First().Question);
+            Assert.Equal("Where do I find the map code?", (await XmlHelper.LoadFaqsFromXML()).First().Question);
             using (var missing = new StatusServer(404))
                 foreach (var server in new[] { TestServer.Closed, missing.Url })
                 {
                     Environment.SetEnvironmentVariable("PELRERA_SERVER", server);
-                    var faqs = XmlHelper.LoadFaqsFromXML().Result;
+                    var faqs = await XmlHelper.LoadFaqsFromXML();
                     Assert.Equal(3, faqs.Count);
                     Assert.Equal("How do I connect the board?", faqs[0].Question);
                 }
