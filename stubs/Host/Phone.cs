@@ -173,12 +173,15 @@ namespace Host
         }
 
         /// <summary>
-        /// The back key: the app's handler first; when it answers true the phone asks whether to
-        /// leave the app.
+        /// The back key: it closes an open popup; else the app's handler runs and, when it answers
+        /// true, the phone asks whether to leave the app.
         /// </summary>
         async void Back()
         {
-            if (await App.CallHardwareBackPressed() == true)
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            if (popup != null)
+                await PopupNavigation.Instance.RemovePageAsync(popup);
+            else if (await App.CallHardwareBackPressed() == true)
                 Ask(new Dialog("Exit", "Close the app?", "Yes", "No", false, answer =>
                 {
                     if (answer != null)

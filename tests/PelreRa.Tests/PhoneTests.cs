@@ -246,6 +246,11 @@ namespace PelreRa.Tests
                 phone.Do("close");
                 Assert.DoesNotContain("PopupInfo", phone.Screen);
                 Assert.Contains("info_off", phone.Screen);
+
+                phone.Tap("InfoIconTapped");
+                phone.Do("back");
+                Assert.DoesNotContain("PopupInfo", phone.Screen);
+                Assert.Contains("-- HomeView", phone.Screen);
             }
             using (var folder = new PhoneFolder())
             {
