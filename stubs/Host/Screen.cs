@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -25,11 +24,11 @@ namespace Host
         {
             _controls.Clear();
             _text = new StringBuilder();
-            Walk(page, null);
+            Walk(page);
             foreach (var popup in popups)
             {
                 MakeShown(popup);
-                Walk(popup, null);
+                Walk(popup);
             }
             return _text.ToString();
         }
@@ -48,7 +47,7 @@ namespace Host
                 MakeShown(child);
         }
 
-        void Walk(Element element, object bindingOwner)
+        void Walk(Element element)
         {
             if (element is VisualElement visual && !visual.IsVisible)
                 return;
@@ -74,12 +73,12 @@ namespace Host
                     return;
                 case CollectionView list:
                     foreach (var item in list.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>())
-                        Walk(ItemView(list, item), item);
+                        Walk(ItemView(list, item));
                     return;
             }
 
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
-                Walk(child, bindingOwner);
+                Walk(child);
         }
 
         /// <summary>
