@@ -111,12 +111,10 @@ namespace Plugin.BLE
             {
                 _board = board;
                 _shortId = shortId;
-                Id = Uuid(shortId);
             }
 
             public event EventHandler<CharacteristicUpdatedEventArgs> ValueUpdated;
 
-            public Guid Id { get; }
             public bool CanWrite => _shortId != Pressure && _shortId != Firmware && _shortId != AppUuid;
             public byte[] Value { get; private set; }
             internal byte[] Stored { get; set; }
