@@ -140,6 +140,22 @@ namespace PelreRa.Tests
         }
 
         [Fact]
+        public void ADeviceNamedWithOnlyAPartOfTheBoardsNameIsLeftAlone()
+        {
+            using (var folder = new PhoneFolder())
+            using (var phone = new Phone(folder, ("PELRERA_BOARD", "norrivan")))
+            {
+                phone.Do("Bluetooth");
+                phone.Do("000000");
+                phone.Tap("#BtnSetting");
+                phone.Tap("#BtnBluetooth");
+                System.Threading.Thread.Sleep(8000);
+                Assert.DoesNotContain("bt device", phone.Output);
+                Assert.DoesNotContain("board <-", phone.Output);
+            }
+        }
+
+        [Fact]
         public void HomeNeedlesFollowTheBoardAndTheIncreaseStaysDownWithTheChipOff()
         {
             using (var folder = new PhoneFolder())

@@ -532,10 +532,8 @@ namespace PelreRa.Views
                 //Controllo il risultato dello scan
                 if (e.Device.Name != null)
                 {
-                    // Contains runs the other way round: it matches when the device name is a
-                    // substring of the literal, so names like "norrivan", "app" or "t" are accepted
-                    // too. An empty name matches as well.
-                    if ("norrivan_app2".Contains(e.Device.Name.ToLower())  ||  "norrivan_app".Contains(e.Device.Name.ToLower()))
+                    // The device name must contain a module name; a fragment of one is not enough.
+                    if (e.Device.Name.ToLower().Contains("norrivan_app2")  ||  e.Device.Name.ToLower().Contains("norrivan_app"))
                     {
                         _btdevice = e.Device;
                         _isNew = true;
@@ -591,7 +589,7 @@ namespace PelreRa.Views
             {
                 if (e.Device.Name != null)
                 {
-                    if ("norrivan_app2".Contains(e.Device.Name.ToLower()) ||  "norrivan_app".Contains(e.Device.Name.ToLower()))
+                    if (e.Device.Name.ToLower().Contains("norrivan_app2") ||  e.Device.Name.ToLower().Contains("norrivan_app"))
                     {
                         // This waits before the service probe; CheckAppUUID can then keep this
                         // handler running for up to about 30 more seconds.
