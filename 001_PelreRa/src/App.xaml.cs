@@ -645,7 +645,7 @@ namespace PelreRa
                 Stream stream = assembly.GetManifestResourceStream(resourceID);
                 FileInfo destFile = new FileInfo(System.IO.Path.Combine(mydocs, "skins.json")); // destinazione
 
-                using (FileStream csvFile = destFile.OpenWrite())
+                using (FileStream csvFile = destFile.Create())
                 {
                     stream.Position = 0;
                     stream.CopyTo(csvFile);

@@ -255,15 +255,16 @@ namespace PelreRa.Tests
         }
 
         [Fact]
-        public void SkinListTriesTheSecondAddressOnlyAfterA404()
+        public void SkinListTriesTheSecondAddressOnlyAfterA404AndKeepsTheLocalListWhenTheDownloadFails()
         {
-            foreach (var (status, requests) in new[] { (404, 2), (500, 1) })
-                using (var server = new StatusServer(status))
+            foreach (var (status, requests, newer) in new[] { (404, 2, (string)null), (500, 1, null), (500, 2, "{ \"Version\": \"2.0\" }") })
+                using (var server = new StatusServer(status, newer))
                 {
                     var page = AppPage(server.Url);
                     File.WriteAllText(LocalSkinList(), "{ \"Version\": \"1.0\", \"Skin\": [] }");
                     Assert.False(OnPhone(() => page.CheckListSkinVersion(new Version("1.0"))).Updated);
                     Assert.Equal(requests, server.Requests("/app/skins/skins.json"));
+                    Assert.Equal("1.0", Newtonsoft.Json.JsonConvert.DeserializeObject<SkinJson>(File.ReadAllText(LocalSkinList())).Version);
                 }
         }
 

@@ -263,14 +263,15 @@ namespace PelreRa.Tests
     }
 
     /// <summary>
-    /// A server that answers every request with one status and counts the requests by path.
+    /// A server that answers every request with one status and counts the requests by path; with
+    /// a first answer, the first request gets it with 200.
     /// </summary>
     public sealed class StatusServer : IDisposable
     {
         readonly HttpListener _listener = new HttpListener();
         readonly List<string> _paths = new List<string>();
 
-        public StatusServer(int status)
+        public StatusServer(int status, string firstAnswer = null)
         {
             Url = "http://127.0.0.1:" + TestServer.FreePort();
             _listener.Prefixes.Add(Url + "/");
@@ -282,9 +283,10 @@ namespace PelreRa.Tests
                     try
                     {
                         var context = _listener.GetContext();
-                        lock (_paths) _paths.Add(context.Request.Url.AbsolutePath);
-                        context.Response.StatusCode = status;
-                        context.Response.Close();
+                        bool first;
+                        lock (_paths) { first = _paths.Count == 0; _paths.Add(context.Request.Url.AbsolutePath); }
+                        context.Response.StatusCode = first && firstAnswer != null ? 200 : status;
+                        context.Response.Close(first && firstAnswer != null ? Encoding.UTF8.GetBytes(firstAnswer) : new byte[0], false);
                     }
                     catch (HttpListenerException)
                     {

@@ -226,10 +226,13 @@ namespace PelreRa.Tests
                 }
                 Assert.Equal(new Dictionary<string, string> { ["key_reset_setting"] = "1" }, folder.Settings);
                 Assert.False(Directory.Exists(Path.Combine(folder.Documents, "themes", "003")));
-                Assert.True(File.Exists(Path.Combine(folder.Documents, "themes", "list", "skins.json")));
+                string list = Path.Combine(folder.Documents, "themes", "list", "skins.json");
+                // A longer list than the bundled one is on the phone when the reset start rewrites it.
+                File.WriteAllText(list, File.ReadAllText(list).Replace(" ", "  "));
 
                 using (var phone = new Phone(folder))
                     Assert.Contains("ALERT Attenzione: Come vuoi collegarti?", phone.Screen);
+                Assert.Equal("1.0", Newtonsoft.Json.JsonConvert.DeserializeObject<PelreRa.Classes.SkinJson>(File.ReadAllText(list)).Version);
             }
         }
 

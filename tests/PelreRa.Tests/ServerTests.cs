@@ -40,30 +40,44 @@ namespace PelreRa.Tests
         }
 
         [Fact]
-        public void SkinsAreListedDownloadedAndSelected()
+        public void SkinsAreListedDownloadedAndSelectedAndAFailedDownloadSavesNothing()
         {
             using (var folder = new PhoneFolder())
-            using (var phone = StartWithServer(folder))
             {
-                phone.Do("Demo");
-                phone.Do("000000");
-                phone.Tap("#BtnSetting");
-                Assert.Contains("#BtnAspect \"CHANGE\" color=#D20A10", phone.Screen);
-                phone.Tap("#BtnAspect");
-                phone.ShowUntil("-- SkinView");
-                Assert.Equal(8, Regex.Matches(phone.Screen, "Button \"(Selected|Download)\"").Count);
+                using (var phone = StartWithServer(folder))
+                {
+                    phone.Do("Demo");
+                    phone.Do("000000");
+                    phone.Tap("#BtnSetting");
+                    Assert.Contains("#BtnAspect \"CHANGE\" color=#D20A10", phone.Screen);
+                    phone.Tap("#BtnAspect");
+                    phone.ShowUntil("-- SkinView");
+                    Assert.Equal(8, Regex.Matches(phone.Screen, "Button \"(Selected|Download)\"").Count);
 
-                phone.Do("tap " + (phone.Number("\"Light 1\"") + 1));
-                phone.ShowUntil("\"Light 1\"\n *\\d+ Button \"Select\"");
-                Assert.True(File.Exists(Path.Combine(folder.Documents, "themes", "demo", "002", "MainPageViewModel", "MainPageViewModel.json")));
-                phone.Do("tap " + (phone.Number("\"Light 1\"") + 1));
-                phone.ShowUntil("\"Light 1\"\n *\\d+ Button \"Selected\"");
-                Assert.Equal("002", folder.Settings["key_theme_demo_name"]);
+                    phone.Do("tap " + (phone.Number("\"Light 1\"") + 1));
+                    phone.ShowUntil("\"Light 1\"\n *\\d+ Button \"Select\"");
+                    Assert.True(File.Exists(Path.Combine(folder.Documents, "themes", "demo", "002", "MainPageViewModel", "MainPageViewModel.json")));
+                    phone.Do("tap " + (phone.Number("\"Light 1\"") + 1));
+                    phone.ShowUntil("\"Light 1\"\n *\\d+ Button \"Selected\"");
+                    Assert.Equal("002", folder.Settings["key_theme_demo_name"]);
 
-                phone.Tap("#BtnSetting");
-                Assert.Contains("#BtnAspect \"CHANGE\" color=#0A64D2", phone.Screen);
-                Assert.Contains("#ImgBtnSetting setting_on_002", phone.Screen);
-                Assert.Contains("chip_icon_002", phone.Screen);
+                    phone.Tap("#BtnSetting");
+                    Assert.Contains("#BtnAspect \"CHANGE\" color=#0A64D2", phone.Screen);
+                    Assert.Contains("#ImgBtnSetting setting_on_002", phone.Screen);
+                    Assert.Contains("chip_icon_002", phone.Screen);
+                }
+                using (var missing = new StatusServer(404))
+                using (var phone = new Phone(folder, ("PELRERA_SERVER", missing.Url), ("PELRERA_BOARD", "none")))
+                {
+                    phone.Tap("#BtnSetting");
+                    phone.Tap("#BtnAspect");
+                    phone.ShowUntil("-- SkinView");
+                    phone.Do("tap " + (phone.Number("\"Dark 2\"") + 1));
+                    phone.ShowUntil("\"Dark 2\"\n *\\d+ Button \"(Select|Download)\"");
+                    Assert.Equal(1, missing.Requests("/app/skins/zip/003.zip"));
+                    Assert.Empty(Directory.GetFiles(Path.Combine(folder.Documents, "themes", "demo", "003")));
+                    Assert.Contains("-- SkinView", phone.Do(""));
+                }
             }
         }
 

@@ -77,10 +77,10 @@ namespace PelreRa.Helpers
             {
                 // Get the HttpClient to access the data and open the stream
                 HttpClient singleHttpClientInstance = new HttpClient();
-                using (Stream stream = await (await singleHttpClientInstance.GetAsync(urlToDownload)).Content.ReadAsStreamAsync())
+                using (Stream stream = await (await singleHttpClientInstance.GetAsync(urlToDownload)).EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
                 {
                     FileInfo destfileinfo = new FileInfo(sDestinationPath);
-                    using (var fileStream = destfileinfo.OpenWrite())
+                    using (var fileStream = destfileinfo.Create())
                     {
                         await stream.CopyToAsync(fileStream);
 
@@ -90,6 +90,7 @@ namespace PelreRa.Helpers
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
+                return false;
             }
             return true;
         }
@@ -154,7 +155,8 @@ namespace PelreRa.Helpers
             string blobFileName = Path.GetFileName(urlToDownload);
             string fileZip = System.IO.Path.Combine(themeTmpPath, blobFileName);
 
-            await CreateDownloadTask(urlToDownload, fileZip);
+            if (!await CreateDownloadTask(urlToDownload, fileZip))
+                return false;
 
             System.IO.Compression.ZipFile.ExtractToDirectory(fileZip, themeTmpPath, true);
 

@@ -631,12 +631,9 @@ namespace PelreRa.Pages
                             // minVersionToUpdate 2.0 the newer remote list is ignored.
                             if(localVersion >= minVersionToUpdate)
                             {
-                                // The local file is emptied before the download, so if the
-                                // download fails the list is left blank while Updated stays false
-                                // and the exception is rethrown.
-                                File.WriteAllText(pathLocalListTheme, String.Empty);
-                                await ThemeHelper.CreateDownloadTask(pathOnlineListSkin.ToString(), pathLocalListTheme);
-                                responseSkin.Updated = true;
+                                // The local list is replaced only by a complete download; if the
+                                // download fails it stays as it was and Updated stays false.
+                                responseSkin.Updated = await ThemeHelper.CreateDownloadTask(pathOnlineListSkin.ToString(), pathLocalListTheme);
                             }
                         }
                     }
