@@ -197,6 +197,24 @@ namespace PelreRa.Tests
         }
 
         [Fact]
+        public void GaugeAndSliderTakeARangeThatDoesNotStartAtZero()
+        {
+            AppPage(TestServer.Closed);
+            OnPhone(() =>
+            {
+                var gauge = new GaugeView("Air temperature", -20, 50, -20, 50, 10, true, false);
+                gauge.SetSliderValue(-20);
+                Assert.Equal(8, gauge.ArrowRotation, 2);
+                gauge.SetSliderValue(15);
+                gauge.PanUpdatedWorker(new PanUpdatedEventArgs(GestureStatus.Started, 1));
+                gauge.PanUpdatedWorker(new PanUpdatedEventArgs(GestureStatus.Completed, 1));
+                Assert.Equal(15, gauge.GetSliderValue(), 2);
+
+                Assert.Equal(10, new SliderView(10, 40, 10, 40, 5, true, false).GetSliderValue());
+            });
+        }
+
+        [Fact]
         public void VoiceUnlockCodeIsRefusedByTheServerAndAnEmptyAnswerTurnsVoiceOff()
         {
             var setting = (SettingView)AppPage(TestServer.Url).GetContentViewByName(nameof(SettingView));

@@ -140,7 +140,7 @@ namespace PelreRa.Views
                 _lastChange = System.DateTime.Now;
                 ImgArrow.Rotation = CalculateRotateByValue(_gaugeValue);
             }
-            if (forceUpdate)
+            if (forceUpdate && valuePar >= _minValue && valuePar <= _maxValue)
             {
                 _gaugeValue = valuePar;
                 _lastChange = System.DateTime.Now;
@@ -184,16 +184,16 @@ namespace PelreRa.Views
 
         private double CalculateRotateByValue(double tmpValue)
         {
-            // Maps 0.._maxValue onto 8..172 degrees. With _maxValue 100, a value of 50 gives 50 *
+            // Maps _minValue.._maxValue onto 8..172 degrees. With 0..100, a value of 50 gives 50 *
             // 164 / 100 + 8 = 90.
-            return (tmpValue * _totalRotationValue / _maxValue) + MIN_ROTATION_VALUE;
+            return ((tmpValue - _minValue) * _totalRotationValue / (_maxValue - _minValue)) + MIN_ROTATION_VALUE;
         }
 
         private double CalculateValueByRotate(double tmpValue)
         {
-            // Inverse of CalculateRotateByValue: 90 degrees with _maxValue 100 gives (90 - 8) *
+            // Inverse of CalculateRotateByValue: 90 degrees with 0..100 gives (90 - 8) *
             // 100 / 164 = 50.
-            return (tmpValue - MIN_ROTATION_VALUE) * _maxValue / _totalRotationValue;
+            return ((tmpValue - MIN_ROTATION_VALUE) * (_maxValue - _minValue) / _totalRotationValue) + _minValue;
         }
     }
 }

@@ -61,8 +61,9 @@ namespace PelreRa.Views
             SldControl.ThumbImageSource = _temperatureViewModel.SliderThumbSource;
             SldControl.MaximumTrackColor = Color.Transparent;
             SldControl.MinimumTrackColor = Color.Transparent;
-            SldControl.Minimum = _minValue;
+            // The maximum goes first: a minimum is refused unless it is below the current maximum.
             SldControl.Maximum = _maxValue;
+            SldControl.Minimum = _minValue;
         }
         #endregion
 
@@ -135,8 +136,7 @@ namespace PelreRa.Views
 
         void SldControl_DragCompleted(object sender, EventArgs e)
         {
-            // No catch here, so this throws when DragCompleted has no subscribers.
-            DragCompleted(this, e);            
+            DragCompleted?.Invoke(this, e);
         }
         #endregion Events
         #endregion Methods
