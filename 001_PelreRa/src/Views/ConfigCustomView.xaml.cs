@@ -303,7 +303,7 @@ namespace PelreRa.Views
 
                 // Eight points are spread at steps of 1/7 of the width and each is shifted by
                 // offsetX. With width 700, point 3 lands at 200 + 8 = 208.
-                path.MoveTo(offsetX, (maxLava - (float)_mapValuesSelected.LevelRail1) / maxLava * height);
+                path.MoveTo(offsetX, (maxLava - (float)_mapValuesSelected.LevelRail1) / maxLava * height + offsetY);
                 path.LineTo(0.14285715f * info.Width + offsetX, (maxLava - (float)_mapValuesSelected.LevelRail2) / maxLava * height + offsetY);
                 path.LineTo(0.2857143f * info.Width + offsetX, (maxLava - (float)_mapValuesSelected.LevelRail3) / maxLava * height + offsetY);
                 path.LineTo(0.42857146f * info.Width + offsetX, (maxLava - (float)_mapValuesSelected.LevelRail4) / maxLava * height + offsetY);

@@ -53,6 +53,8 @@ namespace PelreRa.Views
         public TemperatureView(MainPageApp mainRef)
         {
             InitializeComponent();
+            _btnFahrenheit = BtnFahrenheit;
+            _btnCelsius = BtnCelsius;
             BindingContext = _viewModel = new TemperatureViewModel();
             _mainRef = mainRef;
             // The sliders are created in SetControls, so it must run before ReloadValues, which
