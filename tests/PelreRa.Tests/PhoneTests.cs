@@ -97,6 +97,8 @@ namespace PelreRa.Tests
             var rail = new List<double>();
             for (int i = 0; i < 25 && (rail.Count < 3 || rail[rail.Count - 1] > -135); i++)
             {
+                // 25 samples span more than the longest rise (50 ticks of 100 ms).
+                System.Threading.Thread.Sleep(250);
                 phone.Do("");
                 rail.Add(phone.Value("#ArrowPressureRail", "rotation"));
             }
