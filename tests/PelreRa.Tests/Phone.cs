@@ -283,10 +283,10 @@ namespace PelreRa.Tests
                     try
                     {
                         var context = _listener.GetContext();
-                        bool first;
-                        lock (_paths) { first = _paths.Count == 0; _paths.Add(context.Request.Url.AbsolutePath); }
-                        context.Response.StatusCode = first && firstAnswer != null ? 200 : status;
-                        context.Response.Close(first && firstAnswer != null ? Encoding.UTF8.GetBytes(firstAnswer) : new byte[0], false);
+                        string answer;
+                        lock (_paths) { answer = _paths.Count == 0 ? firstAnswer : null; _paths.Add(context.Request.Url.AbsolutePath); }
+                        context.Response.StatusCode = answer != null ? 200 : status;
+                        context.Response.Close(Encoding.UTF8.GetBytes(answer ?? ""), false);
                     }
                     catch (HttpListenerException)
                     {

@@ -532,8 +532,9 @@ namespace PelreRa.Views
                 //Controllo il risultato dello scan
                 if (e.Device.Name != null)
                 {
-                    // The device name must contain a module name; a fragment of one is not enough.
-                    if (e.Device.Name.ToLower().Contains("norrivan_app2")  ||  e.Device.Name.ToLower().Contains("norrivan_app"))
+                    // The device name must contain the module name (norrivan_app2 contains it too);
+                    // a fragment of it is not enough.
+                    if (e.Device.Name.ToLower().Contains("norrivan_app"))
                     {
                         _btdevice = e.Device;
                         _isNew = true;
@@ -589,7 +590,7 @@ namespace PelreRa.Views
             {
                 if (e.Device.Name != null)
                 {
-                    if (e.Device.Name.ToLower().Contains("norrivan_app2") ||  e.Device.Name.ToLower().Contains("norrivan_app"))
+                    if (e.Device.Name.ToLower().Contains("norrivan_app"))
                     {
                         // This waits before the service probe; CheckAppUUID can then keep this
                         // handler running for up to about 30 more seconds.
