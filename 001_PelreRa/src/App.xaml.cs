@@ -642,7 +642,7 @@ namespace PelreRa
                 // namespace equals the assembly name.
                 string resourceID = assembly.GetName().Name + "." + jsonName;
 
-                Stream stream = assembly.GetManifestResourceStream(resourceID);
+                using Stream stream = assembly.GetManifestResourceStream(resourceID);
                 FileInfo destFile = new FileInfo(System.IO.Path.Combine(mydocs, "skins.json")); // destinazione
 
                 using (FileStream csvFile = destFile.Create())
@@ -672,7 +672,7 @@ namespace PelreRa
             var assembly = (typeof(App)).GetTypeInfo().Assembly;
             string resourceID = assembly.GetName().Name + "." + jsonName;
 
-            Stream stream = assembly.GetManifestResourceStream(resourceID);
+            using Stream stream = assembly.GetManifestResourceStream(resourceID);
             string dest = System.IO.Path.Combine(mydocs, "000000.json");
             FileInfo destFile = new FileInfo(dest); // destinazione
 
@@ -718,10 +718,10 @@ namespace PelreRa
         /// </summary>
         private async Task CheckMapCodeAsync(string key)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             Uri uri = new Uri(AppGlobals.ServerUrl("https://downloads.example/norrivan-app/mappe/v3/" + key + ".json"));
 
-            HttpResponseMessage response = await client.GetAsync(uri);
+            using HttpResponseMessage response = await client.GetAsync(uri);
 
             if (response.IsSuccessStatusCode)
             {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace PelreRa.Tests
@@ -95,14 +96,15 @@ namespace PelreRa.Tests
         static void AssertRailNeedleRisesAndFalls(Phone phone)
         {
             var rail = new List<double>();
-            for (int i = 0; i < 25 && (rail.Count < 3 || rail[rail.Count - 1] > -135); i++)
+            for (int i = 0; i < 60 && (rail.Count == 0 || rail.Max() <= -135 || rail[rail.Count - 1] >= rail.Max()); i++)
             {
-                // 25 samples span more than the longest rise (50 ticks of 100 ms).
+                // Sampled until the needle has fallen from a top; 60 samples span more than a whole
+                // cycle (up to 50 ticks of 100 ms up and as many down), even a slow start.
                 System.Threading.Thread.Sleep(250);
                 phone.Do("");
                 rail.Add(phone.Value("#ArrowPressureRail", "rotation"));
             }
-            int top = rail.IndexOf(System.Linq.Enumerable.Max(rail));
+            int top = rail.IndexOf(rail.Max());
             Assert.True(rail[top] > -135, string.Join(" ", rail));
             Assert.True(top < rail.Count - 1 && rail[rail.Count - 1] < rail[top], string.Join(" ", rail));
         }

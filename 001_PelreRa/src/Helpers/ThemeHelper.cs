@@ -76,7 +76,7 @@ namespace PelreRa.Helpers
             try
             {
                 // Get the HttpClient to access the data and open the stream
-                HttpClient singleHttpClientInstance = new HttpClient();
+                HttpClient singleHttpClientInstance = _client;
                 using (Stream stream = await (await singleHttpClientInstance.GetAsync(urlToDownload)).EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
                 {
                     FileInfo destfileinfo = new FileInfo(sDestinationPath);

@@ -27,7 +27,7 @@ namespace PelreRa.Helpers
                 {
                     stream = await GetRemoteStream(AppGlobals.ServerUrl("http://www.faqhost.example/faq.xml"));
                 }
-                catch (HttpRequestException)
+                catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException)
                 {
                     stream = null;
                 }
@@ -37,8 +37,9 @@ namespace PelreRa.Helpers
                     stream = assembly.GetManifestResourceStream("PelreRa.GlobalResources.faqs.xml");
                 }
 
-                var readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
-                IEnumerable<FaqModel> ord = from el in XDocument.Load(XmlReader.Create(stream, readerSettings)).Descendants("Faq")
+                var readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null, CloseInput = true };
+                using XmlReader reader = XmlReader.Create(stream, readerSettings);
+                IEnumerable<FaqModel> ord = from el in XDocument.Load(reader).Descendants("Faq")
                                             select new FaqModel
                                             {
                                                 Question = (string)el.Attribute("Question").Value,

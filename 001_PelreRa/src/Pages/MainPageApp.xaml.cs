@@ -606,7 +606,7 @@ namespace PelreRa.Pages
                     string localSkinListContent = File.ReadAllText(pathLocalListTheme);
                     SkinJson localSkin = JsonConvert.DeserializeObject<SkinJson>(localSkinListContent);
 
-                    HttpClient client = new HttpClient();
+                    using HttpClient client = new HttpClient();
                     Uri pathOnlineListSkin = new Uri(AppGlobals.ServerUrl("https://www.skins-primary.example/app/skins/skins.json"));
                     var response = await client.GetAsync(pathOnlineListSkin);
                     // Only a 404 from the first host moves on to the second; any other error

@@ -818,6 +818,8 @@ namespace PelreRa.Views
 				{
 					_characteristicPressure = await BTDeviceBLEHelper.GetCharacteristic("0x27836ab2", "0xaf8fbc5c");
 
+					// A retry after a failed start must not attach the handler a second time.
+					_characteristicPressure.ValueUpdated -= CharacteristicValueUpdated;
 					_characteristicPressure.ValueUpdated += CharacteristicValueUpdated;
 
 					await _characteristicPressure.StartUpdatesAsync();

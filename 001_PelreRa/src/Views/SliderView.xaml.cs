@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PelreRa.ViewModels;
+using Microsoft.AppCenter.Crashes;
 
 namespace PelreRa.Views
 {
@@ -127,11 +128,9 @@ namespace PelreRa.Views
         {
             try
             {
-                // Throws when no handler is attached, and that exception is swallowed here along
-                // with any thrown by a handler.
-                ValueChanged(this, e);
+                ValueChanged?.Invoke(this, e);
             }
-            catch { /*Mute it*/ }
+            catch (Exception ex) { Crashes.TrackError(ex); }
         }
 
         void SldControl_DragCompleted(object sender, EventArgs e)
