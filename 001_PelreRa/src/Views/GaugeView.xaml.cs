@@ -131,6 +131,11 @@ namespace PelreRa.Views
             if (valuePar >= _minValue && valuePar <= _maxValue)
             {
                 ImgArrow.Rotation = CalculateRotateByValue(valuePar);
+                if (forceUpdate)
+                {
+                    _gaugeValue = valuePar;
+                    _lastChange = System.DateTime.Now;
+                }
             }
             else
             {
@@ -139,11 +144,6 @@ namespace PelreRa.Views
                 _gaugeValue = _minValue;
                 _lastChange = System.DateTime.Now;
                 ImgArrow.Rotation = CalculateRotateByValue(_gaugeValue);
-            }
-            if (forceUpdate && valuePar >= _minValue && valuePar <= _maxValue)
-            {
-                _gaugeValue = valuePar;
-                _lastChange = System.DateTime.Now;
             }
         }
 
