@@ -283,20 +283,20 @@ namespace PelreRa
             {
                 // "001" is used when no theme is stored. The demo theme name is defaulted
                 // separately below.
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_THEME_NAME, "001");
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_THEME_NAME, AppGlobals.DEFAULT_THEME);
             }
 
             if (string.IsNullOrWhiteSpace(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_THEME_DEMO_NAME)))
             {
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_THEME_DEMO_NAME, "001");
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_THEME_DEMO_NAME, AppGlobals.DEFAULT_THEME);
             }
 
         }
 
         private void SetFirstStartValues(bool firstInstall)
         {
-            AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED, "norrivan_app2");
-            AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_RESET_SETTING, "0");
+            AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED, AppGlobals.DEVICE_NORRIVAN_APP2);
+            AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_RESET_SETTING, AppGlobals.DEFAULT_RESET_SETTING);
 
             // On a fresh install: map 2, power value 5 for every map, and all rail and turbo
             // values 0.
@@ -372,15 +372,15 @@ namespace PelreRa
             // are.
             if (firstInstall)
             {
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x5277d092", 1, 5, null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_PERC_32, 1, 5, null, true);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x24cb188d", 1, 2, null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_MAP_ID_32, 1, 2, null, true);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xcd2f12b2", 4, 50, null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_FUEL_QUALITY_32, 4, 50, null, true);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xd29b5427", 4, 35, null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_AIR_TEMPERATURE_32, 4, 35, null, true);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe53a9109", 4, 50, null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_HUMIDITY_32, 4, 50, null, true);
             }
         }
 
@@ -561,38 +561,38 @@ namespace PelreRa
                 // Defaults: fuel quality 50, air temperature 35, hygrometric rate 50, heating 0,
                 // chip on 1, last lock 0, audio 0.
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_FUEL_QUALITY);
-                value = (value == string.Empty) ? 50.0.ToString() : value;
+                value = (value == string.Empty) ? AppGlobals.DEFAULT_FUEL_QUALITY.ToString() : value;
                 AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_FUEL_QUALITY, value.ToString());
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_AIR_TEMPERATURE);
-                value = (value == string.Empty) ? 35.0.ToString() : value;
+                value = (value == string.Empty) ? AppGlobals.DEFAULT_AIR_TEMP.ToString() : value;
                 AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_AIR_TEMPERATURE, value.ToString());
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_HYGROMETRIC_RATE);
-                value = (value == string.Empty) ? 50.0.ToString() : value;
+                value = (value == string.Empty) ? AppGlobals.DEFAULT_HYG_RATE.ToString() : value;
                 AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_HYGROMETRIC_RATE, value.ToString());
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_HEATING);
-                value = (value == string.Empty) ? 0.ToString() : value;
+                value = (value == string.Empty) ? AppGlobals.DEFAULT_HEATING.ToString() : value;
                 AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_HEATING, value.ToString());
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_CHIP_ON_OFF);
-                value = (value == string.Empty) ? 1.ToString() : value;
+                value = (value == string.Empty) ? AppGlobals.DEFAULT_CHIP.ToString() : value;
                 AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_CHIP_ON_OFF, value.ToString());
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_LOCK_VALUE);
-                value = (value == string.Empty) ? 0.ToString() : value;
+                value = (value == string.Empty) ? AppGlobals.DEFAULT_LOCK.ToString() : value;
                 AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_LAST_LOCK_VALUE, value.ToString());
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_IS_AUDIO_ENABLED);
-                value = (value == string.Empty) ? 0.ToString() : value;
+                value = (value == string.Empty) ? AppGlobals.DEFAULT_AUDIO.ToString() : value;
                 AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_IS_AUDIO_ENABLED, value.ToString());
 
                 //di transizione
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_DEMO_ACTIVE);
                 // A blank value counts as demo ("1"). AskFirstChoice overwrites it on first
                 // installation.
-                value = (value == string.Empty) ? 1.ToString() : value;
+                value = (value == string.Empty) ? AppGlobals.DEFAULT_DEMO.ToString() : value;
                 AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_DEMO_ACTIVE, value.ToString());
             }
             catch (Exception e)
@@ -623,7 +623,7 @@ namespace PelreRa
         public async void WriteLocalDefaultSkin(bool firstInstall)
         {
             var mydocs = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments); //Documents folder
-            mydocs = Path.Combine(mydocs, "themes", "list");
+            mydocs = Path.Combine(mydocs, ThemeHelper.THEME_SUBFOLDER, ThemeHelper.THEME_DEFAULT);
 
             if (!Directory.Exists(mydocs))
             {
@@ -643,7 +643,7 @@ namespace PelreRa
                 string resourceID = assembly.GetName().Name + "." + jsonName;
 
                 using Stream stream = assembly.GetManifestResourceStream(resourceID);
-                FileInfo destFile = new FileInfo(System.IO.Path.Combine(mydocs, "skins.json")); // destinazione
+                FileInfo destFile = new FileInfo(System.IO.Path.Combine(mydocs, AppGlobals.LIST_SKINS)); // destinazione
 
                 using (FileStream csvFile = destFile.Create())
                 {
@@ -660,7 +660,7 @@ namespace PelreRa
         public void WriteLocalDefaultMapsValues()
         {
             var mydocs = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments); //Documents folder
-            mydocs = Path.Combine(mydocs, "map");
+            mydocs = Path.Combine(mydocs, AppGlobals.PATH_DEFAULT_MAP_JSON);
 
             if (!Directory.Exists(mydocs))
             {
@@ -673,7 +673,7 @@ namespace PelreRa
             string resourceID = assembly.GetName().Name + "." + jsonName;
 
             using Stream stream = assembly.GetManifestResourceStream(resourceID);
-            string dest = System.IO.Path.Combine(mydocs, "000000.json");
+            string dest = System.IO.Path.Combine(mydocs, AppGlobals.LIST_MAPS);
             FileInfo destFile = new FileInfo(dest); // destinazione
 
             // Create truncates, so a previous copy is fully replaced.
@@ -702,7 +702,7 @@ namespace PelreRa
         private void CreateDirectoryDemo()
         {
             var mydocs = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments); //Documents folder
-            mydocs = Path.Combine(mydocs, "themes", "demo");
+            mydocs = Path.Combine(mydocs, ThemeHelper.THEME_SUBFOLDER, ThemeHelper.DEMO_SUBFOLDER);
 
             if (!Directory.Exists(mydocs))
             {

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using PelreRa.Classes;
 
 namespace PelreRa.Helpers
 {
@@ -252,11 +253,11 @@ namespace PelreRa.Helpers
                 {
                     // Both ids are built on the same base UUID, differing only in the first 8 hex
                     // digits.
-                    Guid uuidService = CreatedUUID("00000000-3ffe-4037-ad2b-f16fbf4c7689", serviceUUID);
+                    Guid uuidService = CreatedUUID(AppGlobals.UUID_BASE_SERVICE, serviceUUID);
                     var service = await BTdeviceConnected.GetServiceAsync(uuidService);
                     if (service != null)
                     {
-                        Guid uuidCharacteristics = CreatedUUID("00000000-3ffe-4037-ad2b-f16fbf4c7689", characteristicUUID);
+                        Guid uuidCharacteristics = CreatedUUID(AppGlobals.UUID_BASE_SERVICE, characteristicUUID);
                         var characteristic = await service.GetCharacteristicAsync(uuidCharacteristics);
                         if (characteristic != null)
                         {

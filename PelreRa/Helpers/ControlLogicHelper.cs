@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using PelreRa.Classes;
 
 namespace PelreRa.Helpers
 {
@@ -142,7 +143,7 @@ namespace PelreRa.Helpers
                         value = RefactorValueRead(paramJob.CharacteristicUUID, value);
                         paramJob.MethodObj(value);
                         //refactor == quando è 25 dava errore per ovviare ho messo che se <=0 si deve rimettere in lista
-                        if (paramJob.CharacteristicUUID == "0xcd2f12b3" && value <= 0)
+                        if (paramJob.CharacteristicUUID == AppGlobals.UUID_CHARACTERISTIC_RELEASE_32 && value <= 0)
                         {
                             BTDeviceBLEHelper.ListQueueCharac.Add(paramJob);
                         }
@@ -305,7 +306,7 @@ namespace PelreRa.Helpers
         private static int RefactorValueWrite(string characteristicUUID, int valuePar)
         {
             int recapValue = valuePar;
-            if (characteristicUUID == "0xd29b5427")
+            if (characteristicUUID == AppGlobals.UUID_CHARACTERISTIC_AIR_TEMPERATURE_32)
             {
                 recapValue = 50 - valuePar;
             }
@@ -318,7 +319,7 @@ namespace PelreRa.Helpers
         public static int RefactorValueRead(string characteristicUUID, int valuePar)
         {
             int recapValue = valuePar;
-            if (characteristicUUID == "0xd29b5427")
+            if (characteristicUUID == AppGlobals.UUID_CHARACTERISTIC_AIR_TEMPERATURE_32)
             {
                 recapValue = 50 - valuePar;
             }

@@ -24,7 +24,7 @@ namespace PelreRa.Helpers
         public static ImageSource GetImageFromDisk(string imageFileName, string reqName, string themeName)
         {
             ImageSource source;
-            if (themeName == "001")
+            if (themeName == AppGlobals.DEFAULT_THEME)
             {
                 source = ImageSource.FromFile(imageFileName ?? "");
             }

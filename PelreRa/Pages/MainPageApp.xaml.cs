@@ -71,7 +71,7 @@ namespace PelreRa.Pages
 
             // The same setting check in MoveArrows decides whether the demo moves the turbo gauge
             // too; keep the two in step.
-            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == "norrivan_app2")
+            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == AppGlobals.DEVICE_NORRIVAN_APP2)
             {
                 IsTurboPresente = true;
                 MaxNumeroLivelli = 8;
@@ -492,19 +492,19 @@ namespace PelreRa.Pages
             // from 0 keep the values even, so they do return to 0.
             if (railCurrentValue == 0 && turboCurrentValue == 0)
                 GenerateRandomValues();
-            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == "norrivan_app2")
+            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == AppGlobals.DEVICE_NORRIVAN_APP2)
             {
                 // The gauges rise by 2 per tick, and the increments by 1.5, until either gauge
                 // reaches its peak. Example: with peak 10 the rail needs 5 ticks to rise.
                 if (railCurrentValue < railMaxValue && turboCurrentValue < turboMaxValue) // SALITA
                 {
-                    SetHomeRailPressure(railCurrentValue += 2);
+                    SetHomeRailPressure(railCurrentValue += AppGlobals.ARROW_STEP_RAIL_DEMO);
                     if (railIncCurrentValue < railIncMaxValue)
-                        SetHomeRailPressureInc(railIncCurrentValue += 1.5);
+                        SetHomeRailPressureInc(railIncCurrentValue += AppGlobals.ARROW_STEP_RAIL_INC_DEMO);
 
-                    SetHomeTurboPressure(turboCurrentValue += 2);
+                    SetHomeTurboPressure(turboCurrentValue += AppGlobals.ARROW_STEP_TURBO_DEMO);
                     if (turboIncCurrentValue < turboIncMaxValue)
-                        SetHomeTurboPressureInc(turboIncCurrentValue += 1.5);
+                        SetHomeTurboPressureInc(turboIncCurrentValue += AppGlobals.ARROW_STEP_TURBO_INC_DEMO);
                 }
                 else // DISCESA
                 {
@@ -515,30 +515,30 @@ namespace PelreRa.Pages
                     railIncMaxValue = 0;
                     turboMaxValue = 0;
                     turboIncMaxValue = 0;
-                    SetHomeRailPressure(railCurrentValue -= 2);
+                    SetHomeRailPressure(railCurrentValue -= AppGlobals.ARROW_STEP_RAIL_DEMO);
                     if (railIncCurrentValue > railIncMaxValue)
-                        SetHomeRailPressureInc(railIncCurrentValue -= 1.5);
+                        SetHomeRailPressureInc(railIncCurrentValue -= AppGlobals.ARROW_STEP_RAIL_INC_DEMO);
 
-                    SetHomeTurboPressure(turboCurrentValue -= 2);
+                    SetHomeTurboPressure(turboCurrentValue -= AppGlobals.ARROW_STEP_TURBO_DEMO);
                     if (turboIncCurrentValue > turboIncMaxValue)
-                        SetHomeTurboPressureInc(turboIncCurrentValue -= 1.5);
+                        SetHomeTurboPressureInc(turboIncCurrentValue -= AppGlobals.ARROW_STEP_TURBO_INC_DEMO);
                 }
             }
             else
             {
                 if (railCurrentValue < railMaxValue)
                 {
-                    SetHomeRailPressure(railCurrentValue += 2);
+                    SetHomeRailPressure(railCurrentValue += AppGlobals.ARROW_STEP_RAIL_DEMO);
                     if (railIncCurrentValue < railIncMaxValue)
-                        SetHomeRailPressureInc(railIncCurrentValue += 1.5);
+                        SetHomeRailPressureInc(railIncCurrentValue += AppGlobals.ARROW_STEP_RAIL_INC_DEMO);
                 }
                 else
                 {
                     railMaxValue = 0;
                     railIncMaxValue = 0;
-                    SetHomeRailPressure(railCurrentValue -= 2);
+                    SetHomeRailPressure(railCurrentValue -= AppGlobals.ARROW_STEP_RAIL_DEMO);
                     if (railIncCurrentValue > railIncMaxValue)
-                        SetHomeRailPressureInc(railIncCurrentValue -= 1.5);
+                        SetHomeRailPressureInc(railIncCurrentValue -= AppGlobals.ARROW_STEP_RAIL_INC_DEMO);
                 }
             }
         }
@@ -598,7 +598,7 @@ namespace PelreRa.Pages
             try
             {
                 string pathLocalListTheme = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-                pathLocalListTheme = Path.Combine(pathLocalListTheme, "themes", "list", "skins.json");
+                pathLocalListTheme = Path.Combine(pathLocalListTheme, ThemeHelper.THEME_SUBFOLDER, ThemeHelper.THEME_DEFAULT, AppGlobals.LIST_SKINS);
                 
                 if (File.Exists(pathLocalListTheme))
                 {

@@ -4,6 +4,7 @@ namespace PelreRa.ViewModels
     using PelreRa.Helpers;
     using System.Windows.Input;
     using Xamarin.Forms;
+    using PelreRa.Classes;
 
     /// <summary>
     /// View model for the rail/turbo configuration screen. Exactly one of the rail and turbo
@@ -126,7 +127,7 @@ namespace PelreRa.ViewModels
 
             // Only the exact value "norrivan_app2" gets the second graphic. Any other value, including
             // an unset one, gets the first.
-            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == "norrivan_app2")
+            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == AppGlobals.DEVICE_NORRIVAN_APP2)
                 this.ImageGraphic = this.ThemeConf.GraphNorrivan2Source;
             else this.ImageGraphic = this.ThemeConf.GraphNorrivan1Source;
         }

@@ -6,6 +6,7 @@ namespace PelreRa.ViewModels
     using System.Globalization;
     using Xamarin.Forms;
     using PelreRa.Views;
+    using PelreRa.Classes;
 
     /// <summary>
     /// Header view model that holds the logo and the help icon and opens the guide popup for the
@@ -71,13 +72,13 @@ namespace PelreRa.ViewModels
                 case "HomeView":
                     // Home and temperature pick a guide page by board: exactly "norrivan_app2" gets the
                     // second page, and any other value gets the first.
-                    if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == "norrivan_app2")
+                    if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == AppGlobals.DEVICE_NORRIVAN_APP2)
                         url = "https://www.tuning-guide.example/norrivan-app/guide/home2";
                     else 
                         url = "https://www.tuning-guide.example/norrivan-app/guide/home1";
                     break;
                 case "TemperatureView":
-                    if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == "norrivan_app2")
+                    if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == AppGlobals.DEVICE_NORRIVAN_APP2)
                         url = "https://www.tuning-guide.example/norrivan-app/guide/gauge2";
                     else 
                         url = "https://www.tuning-guide.example/norrivan-app/guide/gauge1";

@@ -312,7 +312,7 @@ namespace PelreRa.ViewModels
 
                 // The fourth argument carries the mode as its integer enum value, the same number
                 // stored under KEY_LAST_MAP_SELECTED.
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x24cb188d", 1, (int)mapId, null, false);
+                ControlLogicHelper.WriteValueGeneric(UUID_SERVICE_BASE_32, UUID_CHARACTERISTIC_MAP_ID_32, 1, (int)mapId, null, false);
 
             }
 
@@ -333,7 +333,7 @@ namespace PelreRa.ViewModels
             var BT = BTDeviceBLEHelper.BTdeviceConnected;
             if (BT != null)
             {
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x5277d092", 1, value, null, false);
+                ControlLogicHelper.WriteValueGeneric(UUID_SERVICE_BASE_32, UUID_CHARACTERISTIC_LEVEL_PERC_32, 1, value, null, false);
             }
             // Runs whether or not a device is connected.
             _mainref.WriteVariableValues();

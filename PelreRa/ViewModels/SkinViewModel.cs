@@ -443,7 +443,7 @@ namespace PelreRa.ViewModels
         private void HandleUriError()
         {
             string pathTheme = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
-            pathTheme = System.IO.Path.Combine(pathTheme, "themes", "list", "skins.json");
+            pathTheme = System.IO.Path.Combine(pathTheme, ThemeHelper.THEME_SUBFOLDER, ThemeHelper.THEME_DEFAULT, AppGlobals.LIST_SKINS);
             if (System.IO.File.Exists(pathTheme))
             {
 

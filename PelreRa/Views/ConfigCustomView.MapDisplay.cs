@@ -32,34 +32,34 @@ namespace PelreRa.Views
                     // Each level is first passed through RefactorVariableValues, then rounded to a
                     // whole number and sent as a 4-byte value. Math.Round uses banker's rounding
                     // by default, so 2.5 becomes 2 and 3.5 becomes 4.
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8c6", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail1, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8b5", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail2, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8a3", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail3, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee892", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail4, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee883", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail5, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8c5", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail6, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8c8", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail7, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8c7", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail8, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_1_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail1, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_2_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail2, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_3_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail3, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_4_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail4, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_5_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail5, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_6_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail6, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_7_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail7, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_8_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail8, _mainRef), 0));
 
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee880", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo1, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee881", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo2, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee882", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo3, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee888", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo4, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee884", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo5, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee885", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo6, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee886", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo7, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee887", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo8, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_1_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo1, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_2_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo2, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_3_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo3, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_4_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo4, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_5_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo5, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_6_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo6, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_7_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo7, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_8_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo8, _mainRef), 0));
                 }
                 else
                 {
                     // Without a turbo, only five levels exist. The LevelRailOld values go to the
                     // same addresses as rail levels 1 to 5, and the turbo addresses are never
                     // written.
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8c6", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld1, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8b5", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld2, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8a3", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld3, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee892", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld4, _mainRef), 0));
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee883", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld5, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_1_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld1, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_2_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld2, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_3_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld3, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_4_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld4, _mainRef), 0));
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_5_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld5, _mainRef), 0));
                 }
             }
         }
@@ -162,7 +162,7 @@ namespace PelreRa.Views
             ButtonRailImage.BorderColor = (Color)Application.Current.Resources["RedMainColor"];
             ButtonTurboImage.BorderColor = Color.Transparent;
 
-            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == "norrivan_app")
+            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == AppGlobals.DEVICE_NORRIVAN_APP)
                 norrivan2Config = false;
 
             // The rail and turbo panels are mutually exclusive: showing one hides the other.
@@ -176,7 +176,7 @@ namespace PelreRa.Views
             ButtonRailImage.BorderColor = Color.Transparent;
             ButtonTurboImage.BorderColor = (Color)Application.Current.Resources["RedMainColor"];
 
-            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == "norrivan_app")
+            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == AppGlobals.DEVICE_NORRIVAN_APP)
                 norrivan2Config = false;
 
             // This mirrors RailBtn_Clicked, with the turbo panel shown and the rail panel hidden.

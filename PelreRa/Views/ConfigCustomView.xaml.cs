@@ -74,7 +74,7 @@ namespace PelreRa.Views
         {
             // The turbo controls are shown only for this switchboard id. Any other id hides the
             // turbo and combined charts and shows the rail-only chart.
-            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == "norrivan_app2")
+            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == AppGlobals.DEVICE_NORRIVAN_APP2)
             {
                 gridButtonTurbo.IsVisible = true;
             }
@@ -94,7 +94,7 @@ namespace PelreRa.Views
             int rpm = int.Parse(MyLabel.Text);
             // The level stays between 1 and _mainRef.MaxNumeroLivelli. The new level is stored
             // first, then shown, and then its power is loaded into view.
-            if (rpm > 1)
+            if (rpm > AppGlobals.MIN_LEVEL)
             {
                 rpm--;
                 WriteAppSettingValue(AppSettingsHelper.KEY_LABEL_RAIL_VALUE, rpm.ToString());
@@ -122,7 +122,7 @@ namespace PelreRa.Views
         {
             var MyLabel = LabelRPMTurbo;
             int rpm = int.Parse(MyLabel.Text);
-            if (rpm > 1)
+            if (rpm > AppGlobals.MIN_LEVEL)
             {
                 rpm--;
                 WriteAppSettingValue(AppSettingsHelper.KEY_LABEL_TURBO_VALUE, rpm.ToString());
@@ -154,9 +154,9 @@ namespace PelreRa.Views
             string valueLabelPower = MyLabelPower.Text;
             int rpm = int.Parse(MyLabelRail.Text);
             int power = int.Parse(valueLabelPower);
-            // Power is kept in 0..9, the same range as maxLava used by the charts. A press at
+            // Power is kept in 0..9, the same range as maxPower used by the charts. A press at
             // either end does nothing.
-            if (power > 0)
+            if (power > AppGlobals.MIN_POWER)
             {
                 power--;
                 SetDisplayValue(MyLabelPower, power.ToString());
@@ -179,7 +179,7 @@ namespace PelreRa.Views
             string valueLabelPower = MyLabelPower.Text;
             int rpm = int.Parse(MyLabelRail.Text);
             int power = int.Parse(valueLabelPower);
-            if (power < 9)
+            if (power < AppGlobals.MAX_POWER)
             {
                 power++;
                 SetDisplayValue(MyLabelPower, power.ToString());
@@ -200,7 +200,7 @@ namespace PelreRa.Views
             string valueLabelPower = MyLabelPower.Text;
             int rpm = int.Parse(MyLabelTurbo.Text);
             int power = int.Parse(valueLabelPower);
-            if (power > 0)
+            if (power > AppGlobals.MIN_POWER)
             {
                 power--;
                 SetDisplayValue(MyLabelPower, power.ToString());
@@ -217,7 +217,7 @@ namespace PelreRa.Views
             string valueLabelPower = MyLabelPower.Text;
             int rpm = int.Parse(MyLabelTurbo.Text);
             int power = int.Parse(valueLabelPower);
-            if (power < 9)
+            if (power < AppGlobals.MAX_POWER)
             {
                 power++;
                 SetDisplayValue(MyLabelPower, power.ToString());
@@ -263,18 +263,18 @@ namespace PelreRa.Views
             {
                 var info = e.Info;
                 var canvas = e.Surface.Canvas;
-                int maxLava = 9;
+                int maxPower = AppGlobals.MAX_POWER;
                 canvas.Clear();
                 var path = new SKPath();
                 // Y is inverted so power 9 sits at the top and 0 at the bottom: y = (9 - level) /
                 // 9 * height. With height 900, level 3 gives (9 - 3) / 9 * 900 = 600.
-                path.MoveTo(7+10, (maxLava - (float)_mapValuesSelected.LevelRailOld1) / maxLava * info.Height);                
+                path.MoveTo(7+10, (maxPower - (float)_mapValuesSelected.LevelRailOld1) / maxPower * info.Height);                
                 // The five points of the rail-only curve sit at 0, 1/4, 1/2, 3/4 and the full
                 // width. The first one is shifted right by a fixed 17 px.
-                path.LineTo(0.25f * info.Width, (maxLava - (float)_mapValuesSelected.LevelRailOld2) / maxLava * info.Height);                
-                path.LineTo(0.50f * info.Width, (maxLava - (float)_mapValuesSelected.LevelRailOld3) / maxLava * info.Height);                
-                path.LineTo(0.75f * info.Width, (maxLava - (float)_mapValuesSelected.LevelRailOld4) / maxLava * info.Height);                
-                path.LineTo(1f * info.Width, (maxLava - (float)_mapValuesSelected.LevelRailOld5) / maxLava * info.Height);                
+                path.LineTo(0.25f * info.Width, (maxPower - (float)_mapValuesSelected.LevelRailOld2) / maxPower * info.Height);                
+                path.LineTo(0.50f * info.Width, (maxPower - (float)_mapValuesSelected.LevelRailOld3) / maxPower * info.Height);                
+                path.LineTo(0.75f * info.Width, (maxPower - (float)_mapValuesSelected.LevelRailOld4) / maxPower * info.Height);                
+                path.LineTo(1f * info.Width, (maxPower - (float)_mapValuesSelected.LevelRailOld5) / maxPower * info.Height);                
                 var paint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
@@ -291,7 +291,7 @@ namespace PelreRa.Views
             {
                 var info = e.Info;
                 var canvas = e.Surface.Canvas;
-                int maxLava = 9;
+                int maxPower = AppGlobals.MAX_POWER;
                 canvas.Clear();
                 var path = new SKPath();
 
@@ -303,14 +303,14 @@ namespace PelreRa.Views
 
                 // Eight points are spread at steps of 1/7 of the width and each is shifted by
                 // offsetX. With width 700, point 3 lands at 200 + 8 = 208.
-                path.MoveTo(offsetX, (maxLava - (float)_mapValuesSelected.LevelRail1) / maxLava * height + offsetY);
-                path.LineTo(0.14285715f * info.Width + offsetX, (maxLava - (float)_mapValuesSelected.LevelRail2) / maxLava * height + offsetY);
-                path.LineTo(0.2857143f * info.Width + offsetX, (maxLava - (float)_mapValuesSelected.LevelRail3) / maxLava * height + offsetY);
-                path.LineTo(0.42857146f * info.Width + offsetX, (maxLava - (float)_mapValuesSelected.LevelRail4) / maxLava * height + offsetY);
-                path.LineTo(0.5714286f * info.Width + offsetX, (maxLava - (float)_mapValuesSelected.LevelRail5) / maxLava * height + offsetY);
-                path.LineTo(0.71428573f * info.Width + offsetX, (maxLava - (float)_mapValuesSelected.LevelRail6) / maxLava * height + offsetY);
-                path.LineTo(0.8571429f * info.Width + offsetX, (maxLava - (float)_mapValuesSelected.LevelRail7) / maxLava * height + offsetY);
-                path.LineTo(1f * info.Width + offsetX, (maxLava - (float)_mapValuesSelected.LevelRail8) / maxLava * height + offsetY);
+                path.MoveTo(offsetX, (maxPower - (float)_mapValuesSelected.LevelRail1) / maxPower * height + offsetY);
+                path.LineTo(0.14285715f * info.Width + offsetX, (maxPower - (float)_mapValuesSelected.LevelRail2) / maxPower * height + offsetY);
+                path.LineTo(0.2857143f * info.Width + offsetX, (maxPower - (float)_mapValuesSelected.LevelRail3) / maxPower * height + offsetY);
+                path.LineTo(0.42857146f * info.Width + offsetX, (maxPower - (float)_mapValuesSelected.LevelRail4) / maxPower * height + offsetY);
+                path.LineTo(0.5714286f * info.Width + offsetX, (maxPower - (float)_mapValuesSelected.LevelRail5) / maxPower * height + offsetY);
+                path.LineTo(0.71428573f * info.Width + offsetX, (maxPower - (float)_mapValuesSelected.LevelRail6) / maxPower * height + offsetY);
+                path.LineTo(0.8571429f * info.Width + offsetX, (maxPower - (float)_mapValuesSelected.LevelRail7) / maxPower * height + offsetY);
+                path.LineTo(1f * info.Width + offsetX, (maxPower - (float)_mapValuesSelected.LevelRail8) / maxPower * height + offsetY);
 
                 var paint = new SKPaint
                 {
@@ -328,7 +328,7 @@ namespace PelreRa.Views
             {
                 var info = e.Info;
                 var canvas = e.Surface.Canvas;
-                int maxLava = 9;
+                int maxPower = AppGlobals.MAX_POWER;
                 canvas.Clear();
                 var path = new SKPath();
 
@@ -337,33 +337,33 @@ namespace PelreRa.Views
 
                 // Same mapping as the rail curve, but the height is reduced by 55 px and the curve
                 // is pushed down by 20 px. The first point starts at a fixed x of 30.
-                path.MoveTo(30, (maxLava - (float)_mapValuesSelected.LevelTurbo1) / maxLava * height + offsetY);
-                path.LineTo(0.14285715f * info.Width, (maxLava - (float)_mapValuesSelected.LevelTurbo2) / maxLava * height + offsetY);
-                path.LineTo(0.2857143f * info.Width, (maxLava - (float)_mapValuesSelected.LevelTurbo3) / maxLava * height + offsetY);
-                path.LineTo(0.42857146f * info.Width, (maxLava - (float)_mapValuesSelected.LevelTurbo4) / maxLava * height + offsetY);
-                path.LineTo(0.5714286f * info.Width, (maxLava - (float)_mapValuesSelected.LevelTurbo5) / maxLava * height + offsetY);
-                path.LineTo(0.71428573f * info.Width, (maxLava - (float)_mapValuesSelected.LevelTurbo6) / maxLava * height + offsetY);
-                path.LineTo(0.8571429f * info.Width, (maxLava - (float)_mapValuesSelected.LevelTurbo7) / maxLava * height + offsetY);
-                path.LineTo(1f * info.Width, (maxLava - (float)_mapValuesSelected.LevelTurbo8) / maxLava * height + offsetY);
+                path.MoveTo(30, (maxPower - (float)_mapValuesSelected.LevelTurbo1) / maxPower * height + offsetY);
+                path.LineTo(0.14285715f * info.Width, (maxPower - (float)_mapValuesSelected.LevelTurbo2) / maxPower * height + offsetY);
+                path.LineTo(0.2857143f * info.Width, (maxPower - (float)_mapValuesSelected.LevelTurbo3) / maxPower * height + offsetY);
+                path.LineTo(0.42857146f * info.Width, (maxPower - (float)_mapValuesSelected.LevelTurbo4) / maxPower * height + offsetY);
+                path.LineTo(0.5714286f * info.Width, (maxPower - (float)_mapValuesSelected.LevelTurbo5) / maxPower * height + offsetY);
+                path.LineTo(0.71428573f * info.Width, (maxPower - (float)_mapValuesSelected.LevelTurbo6) / maxPower * height + offsetY);
+                path.LineTo(0.8571429f * info.Width, (maxPower - (float)_mapValuesSelected.LevelTurbo7) / maxPower * height + offsetY);
+                path.LineTo(1f * info.Width, (maxPower - (float)_mapValuesSelected.LevelTurbo8) / maxPower * height + offsetY);
 
                 // SKColor.Empty marks "no theme matched yet". If it is still Empty after the loop,
                 // the yellow default below is used.
                 var colorUsed = SKColor.Empty;
-                var demos = "002|004|006|008".Split('|');
-                foreach (var codeStr in demos)
+                var lightSkinCodes = AppGlobals.LIGHT_SKINS.Split('|');
+                foreach (var skinCode in lightSkinCodes)
                 {
                     // When demo mode is active, the demo theme setting is compared instead of the
                     // user's theme. A match with any listed code turns the curve green.
                     if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_DEMO_ACTIVE) == "1")
                     {
-                        if (codeStr == AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_THEME_DEMO_NAME))
+                        if (skinCode == AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_THEME_DEMO_NAME))
                         {
                             colorUsed = new SKColor(0, 130, 55);
                         }
                     }
                     else
                     {
-                        if (codeStr == AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_THEME_NAME))
+                        if (skinCode == AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_THEME_NAME))
                         {
                             colorUsed = new SKColor(0, 130, 55);
                         }

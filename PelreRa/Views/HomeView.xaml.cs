@@ -4,6 +4,7 @@ using PelreRa.Helpers;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using PelreRa.Classes;
 
 namespace PelreRa.Views
 {
@@ -38,7 +39,7 @@ namespace PelreRa.Views
         {
             // The lower dial shows turbo or rail boost depending on the last connected
             // switchboard.
-            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == "norrivan_app2")
+            if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED) == AppGlobals.DEVICE_NORRIVAN_APP2)
             {
                 _viewModel.CurrentViewName = this.GetType().Name;
                 _viewModel.ChangeLevelChip(true);

@@ -81,8 +81,8 @@ namespace PelreRa.Views
         {
             // The callback casts the value read to int and hands it to SetDisplayLevelPerc. That
             // method stores it under the last saved mode.
-            ControlLogicHelper.ReadValueGeneric("0x27836ab2",
-                "0x5277d092",
+            ControlLogicHelper.ReadValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                AppGlobals.UUID_CHARACTERISTIC_LEVEL_PERC_32,
                 4, (x) => SetDisplayLevelPerc((int)x), null);
         }
 
@@ -141,8 +141,8 @@ namespace PelreRa.Views
             // state and the power level are updated either way.
             if (BTDeviceBLEHelper.BTdeviceConnected != null)
             {
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                "0x24cb188d", 1, (int)valuePar, null, false);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                AppGlobals.UUID_CHARACTERISTIC_MAP_ID_32, 1, (int)valuePar, null, false);
             }
 
             // This runs after the switch, so the level shown is the one read for the chosen mode.
@@ -158,90 +158,90 @@ namespace PelreRa.Views
             {
                 // Math.Round with no mode rounds halves to even, so 2.5 becomes 2 and 3.5 becomes
                 // 4, before the cast to int.
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee8c6", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_1_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRail1, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee8b5", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_2_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRail2, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee8a3", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_3_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRail3, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee892", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_4_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRail4, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee883", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_5_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRail5, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee8c5", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_6_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRail6, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee8c8", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_7_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRail7, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee8c7", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_8_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRail8, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee880", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_1_CH_2_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelTurbo1, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee881", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_2_CH_2_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelTurbo2, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee882", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_3_CH_2_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelTurbo3, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee888", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_4_CH_2_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelTurbo4, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee884", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_5_CH_2_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelTurbo5, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee885", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_6_CH_2_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelTurbo6, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee886", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_7_CH_2_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelTurbo7, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee887", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_8_CH_2_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelTurbo8, _mainRef), 0), null, false);
             }
             else
             {
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee8c6", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_1_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRailOld1, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee8b5", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_2_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRailOld2, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee8a3", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_3_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRailOld3, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee892", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_4_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRailOld4, _mainRef), 0), null, false);
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2",
-                    "0xe21ee883", 4,
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
+                    AppGlobals.UUID_CHARACTERISTIC_LEVEL_5_CH_1_32, 4,
                     (int)System.Math.Round(ControlLogicHelper.RefactorVariableValues(selectedMapValues.LevelRailOld5, _mainRef), 0), null, false);
             }
         }

@@ -71,7 +71,7 @@ namespace PelreRa.Views
             BTDeviceBLEHelper.BleAdapter = CrossBluetoothLE.Current.Adapter;
 
             //Setto i valori dei settings
-            BTDeviceBLEHelper.BleAdapter.ScanTimeout = 20000;
+            BTDeviceBLEHelper.BleAdapter.ScanTimeout = AppGlobals.BLUETOOTH_DEFAULT_TIMEOUT_SCAN;
 
             //Registro gli eventi
             BTDeviceBLEHelper.BleAdapter.DeviceDiscovered += BleDeviceDiscovered;
@@ -86,7 +86,7 @@ namespace PelreRa.Views
         {
             SetLock();
             // A 4-byte firmware read whose result is handled by SetLabelFirmwareVersion.
-            ControlLogicHelper.ReadValueGeneric("0x27836ab2", "0xcd2f12b3", 4, SetLabelFirmwareVersion, null);
+            ControlLogicHelper.ReadValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_RELEASE_32, 4, SetLabelFirmwareVersion, null);
         }
 
 
@@ -196,7 +196,7 @@ namespace PelreRa.Views
             AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_LAST_LOCK_VALUE, value.ToString());
             if (BTDeviceBLEHelper.BTdeviceConnected != null)
             {
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x76a63823", 1, value, null, false);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LOCK_32, 1, value, null, false);
             }
         }
 
@@ -270,7 +270,7 @@ namespace PelreRa.Views
             AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_CHIP_ON_OFF, value.ToString());
             if (BTDeviceBLEHelper.BTdeviceConnected != null)
             {
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x08070893", 1, value, null, false);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_ON_OFF_32, 1, value, null, false);
             }
         }
         /***************************************************/
@@ -325,7 +325,7 @@ namespace PelreRa.Views
 
         private void WriteReset()
         {
-            ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xa45f12c7", 1, 0, null, false);
+            ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_RESET_32, 1, 0, null, false);
         }
 
         async void OnAlertYesNoClicked(object sender, EventArgs e)
@@ -404,15 +404,15 @@ namespace PelreRa.Views
                     var themeName = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_THEME_NAME);
                     // An empty stored theme name is replaced with the default "001" and saved, so
                     // the theme reload always finds a name.
-                    var themeNameValue = (themeName == String.Empty) ? "001" : themeName;
-                    AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_THEME_NAME, themeNameValue.ToString());
+                    var themeNameValue = (themeName == String.Empty) ? AppGlobals.DEFAULT_THEME : themeName;
+                    AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_THEME_NAME, themeNameValue);
                 }
                 else
                 {
                     var themeName = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_THEME_DEMO_NAME);
-                    var themeNameValue = (themeName == String.Empty) ? "001" : themeName;
+                    var themeNameValue = (themeName == String.Empty) ? AppGlobals.DEFAULT_THEME : themeName;
 
-                    AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_THEME_DEMO_NAME, themeNameValue.ToString());
+                    AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_THEME_DEMO_NAME, themeNameValue);
                 }
             }
 
@@ -534,7 +534,7 @@ namespace PelreRa.Views
                 {
                     // The device name must contain the module name (norrivan_app2 contains it too);
                     // a fragment of it is not enough.
-                    if (e.Device.Name.ToLower().Contains("norrivan_app"))
+                    if (e.Device.Name.ToLower().Contains(AppGlobals.DEVICE_NORRIVAN_APP))
                     {
                         _btdevice = e.Device;
                         _isNew = true;
@@ -590,7 +590,7 @@ namespace PelreRa.Views
             {
                 if (e.Device.Name != null)
                 {
-                    if (e.Device.Name.ToLower().Contains("norrivan_app"))
+                    if (e.Device.Name.ToLower().Contains(AppGlobals.DEVICE_NORRIVAN_APP))
                     {
                         // This waits before the service probe; CheckAppUUID can then keep this
                         // handler running for up to about 30 more seconds.
@@ -606,16 +606,16 @@ namespace PelreRa.Views
                             {
                                 switch (e.Device.Name.ToLower())
                                 {
-                                    case "norrivan_app2":
+                                    case AppGlobals.DEVICE_NORRIVAN_APP2:
                                         _mainRef.IsTurboPresente = true;
                                         _mainRef.MaxNumeroLivelli = 8;
-                                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED, "norrivan_app2");
+                                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED, AppGlobals.DEVICE_NORRIVAN_APP2);
                                         break;
 
-                                    case "norrivan_app":
+                                    case AppGlobals.DEVICE_NORRIVAN_APP:
                                         _mainRef.IsTurboPresente = false;
                                         _mainRef.MaxNumeroLivelli = 5;
-                                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED, "norrivan_app");
+                                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_LAST_SWITCHBOARD_CONNECTED, AppGlobals.DEVICE_NORRIVAN_APP);
                                         break;
                                 }
                                 // Handing the device over happens in the DeviceToConnect loop,
@@ -637,8 +637,8 @@ namespace PelreRa.Views
         {
             ParameterJobModel paramJob = new ParameterJobModel
             {
-                ServiceUUID = "0x27836ab2",
-                CharacteristicUUID = "0x7baaa53f",
+                ServiceUUID = AppGlobals.UUID_SERVICE_BASE_32,
+                CharacteristicUUID = AppGlobals.UUID_CHARACTERISTIC_APP_UUID_32,
                 LenghtPar = 4
             };
 
@@ -654,13 +654,13 @@ namespace PelreRa.Views
                 {
                     // Both short ids are expanded against the same base UUID; the helper builds
                     // the full 128-bit id from it.
-                    var serviceUUID = BTDeviceBLEHelper.CreatedUUID("00000000-3ffe-4037-ad2b-f16fbf4c7689", paramJob.ServiceUUID);
+                    var serviceUUID = BTDeviceBLEHelper.CreatedUUID(AppGlobals.UUID_BASE_SERVICE, paramJob.ServiceUUID);
                     var service = await deviceBT.GetServiceAsync(serviceUUID);
 
                     ICharacteristic characteristic = null;
                     if (service != null)
                     {
-                        var characteristicId = BTDeviceBLEHelper.CreatedUUID("00000000-3ffe-4037-ad2b-f16fbf4c7689", paramJob.CharacteristicUUID);
+                        var characteristicId = BTDeviceBLEHelper.CreatedUUID(AppGlobals.UUID_BASE_SERVICE, paramJob.CharacteristicUUID);
                         characteristic = await service.GetCharacteristicAsync(characteristicId);
                     }
 
@@ -741,7 +741,7 @@ namespace PelreRa.Views
         {
             if (e.Device.Name != null)
             {
-                if ("norrivan_app2".Contains(e.Device.Name.ToLower())  ||  "norrivan_app".Contains(e.Device.Name.ToLower()))
+                if (AppGlobals.DEVICE_NORRIVAN_APP2.Contains(e.Device.Name.ToLower())  ||  AppGlobals.DEVICE_NORRIVAN_APP.Contains(e.Device.Name.ToLower()))
                 {
                     // Connection-lost may be raised off the UI thread, so the button and cleanup
                     // work run on the main thread.
@@ -816,7 +816,7 @@ namespace PelreRa.Views
             {
 				if (BTDeviceBLEHelper.BTdeviceConnected != null)
 				{
-					_characteristicPressure = await BTDeviceBLEHelper.GetCharacteristic("0x27836ab2", "0xaf8fbc5c");
+					_characteristicPressure = await BTDeviceBLEHelper.GetCharacteristic(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_PRESSURE_32);
 
 					// A retry after a failed start must not attach the handler a second time.
 					_characteristicPressure.ValueUpdated -= CharacteristicValueUpdated;
@@ -891,7 +891,7 @@ namespace PelreRa.Views
                 Int32 mapSelected = Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_MAP_SELECTED));
 
                 //Write power map selected
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x24cb188d", 1, mapSelected, null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_MAP_ID_32, 1, mapSelected, null, true);
 
                 // The stored map number is cast straight to the enum. A value outside the listed
                 // cases writes no power value, but the level values are still written.
@@ -901,19 +901,19 @@ namespace PelreRa.Views
                 switch (mapTypeId)
                 {
                     case AppGlobals.MapId.Custom:
-                        ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x5277d092", 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_CUSTOM)), null, true);
+                        ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_PERC_32, 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_CUSTOM)), null, true);
                         break;
                     case AppGlobals.MapId.RacePlus:
-                        ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x5277d092", 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_RACEPLUS)), null, true);
+                        ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_PERC_32, 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_RACEPLUS)), null, true);
                         break;
                     case AppGlobals.MapId.Race:
-                        ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x5277d092", 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_RACE)), null, true);
+                        ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_PERC_32, 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_RACE)), null, true);
                         break;
                     case AppGlobals.MapId.Sport:
-                        ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x5277d092", 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_SPORT)), null, true);
+                        ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_PERC_32, 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_SPORT)), null, true);
                         break;
                     case AppGlobals.MapId.Eco:
-                        ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x5277d092", 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_ECO)), null, true);
+                        ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_PERC_32, 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_ECO)), null, true);
                         break;
                 }
 
@@ -923,46 +923,46 @@ namespace PelreRa.Views
                 // Only a device named exactly "norrivan_app2" gets all 8 rail and 8 turbo levels. Every
                 // other name gets the 5 older rail levels, on the same characteristics as the
                 // first five.
-                if(boardConnected.Name.ToLower() == "norrivan_app2")
+                if(boardConnected.Name.ToLower() == AppGlobals.DEVICE_NORRIVAN_APP2)
                 {
                     //Write Levels
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8c6", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail1, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8b5", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail2, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8a3", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail3, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee892", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail4, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee883", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail5, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8c5", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail6, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8c8", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail7, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8c7", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail8, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_1_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail1, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_2_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail2, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_3_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail3, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_4_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail4, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_5_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail5, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_6_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail6, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_7_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail7, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_8_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRail8, _mainRef), 0), null, true);
 
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee880", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo1, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee881", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo2, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee882", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo3, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee888", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo4, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee884", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo5, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee885", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo6, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee886", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo7, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee887", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo8, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_1_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo1, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_2_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo2, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_3_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo3, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_4_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo4, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_5_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo5, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_6_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo6, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_7_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo7, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_8_CH_2_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelTurbo8, _mainRef), 0), null, true);
                 }
                 else
                 {
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8c6", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld1, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8b5", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld2, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee8a3", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld3, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee892", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld4, _mainRef), 0), null, true);
-                    ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe21ee883", 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld5, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_1_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld1, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_2_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld2, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_3_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld3, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_4_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld4, _mainRef), 0), null, true);
+                    ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_5_CH_1_32, 4, (int)Math.Round(ControlLogicHelper.RefactorVariableValues(mapValues.LevelRailOld5, _mainRef), 0), null, true);
                 }
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xcd2f12b2", 4, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_FUEL_QUALITY)), null, true);
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xd29b5427", 4, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_AIR_TEMPERATURE)), null, true);
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xe53a9109", 4, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_HYGROMETRIC_RATE)), null, true);
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0xb534eab9", 4, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_HEATING)), null, true);
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x08070893", 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_CHIP_ON_OFF)), null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_FUEL_QUALITY_32, 4, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_FUEL_QUALITY)), null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_AIR_TEMPERATURE_32, 4, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_AIR_TEMPERATURE)), null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_HUMIDITY_32, 4, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_HYGROMETRIC_RATE)), null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_HEATING_32, 4, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_HEATING)), null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_ON_OFF_32, 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_CHIP_ON_OFF)), null, true);
                 // The lock is always stored as 0 before it is written, so connecting always sends
                 // the lock-off value.
                 AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_LAST_LOCK_VALUE, 0.ToString());
 
-                ControlLogicHelper.WriteValueGeneric("0x27836ab2", "0x76a63823", 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_LOCK_VALUE)), null, true);
+                ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LOCK_32, 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_LOCK_VALUE)), null, true);
 
             }
             catch (Exception ex)
