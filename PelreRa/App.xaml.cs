@@ -129,7 +129,7 @@ namespace PelreRa
                 }
             }
 
-            MainPageThemeConf themeConf = (MainPageThemeConf)ThemeHelper.GetThemeConfFromDisk<MainPageThemeConf>("MainPageViewModel", themeName);
+            MainPageThemeConf themeConf = ThemeHelper.GetThemeConfFromDisk<MainPageThemeConf>("MainPageViewModel", themeName);
             // With no configuration on disk for this theme, the defaults of a new
             // MainPageThemeConf apply.
             if (themeConf == null)
@@ -459,35 +459,35 @@ namespace PelreRa
                         if (mapValue == string.Empty)//vecchio parametro
                             mapValue = 5.0.ToString();
 
-                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_CUSTOM, mapValue.ToString());
+                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_CUSTOM, mapValue);
                         break;
                     case AppGlobals.MapId.RacePlus:
                         mapValue = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_RACEPLUS);
                         if (mapValue == string.Empty)//vecchio parametro
                             mapValue = 5.0.ToString();
 
-                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_RACEPLUS, mapValue.ToString());
+                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_RACEPLUS, mapValue);
                         break;
                     case AppGlobals.MapId.Race:
                         mapValue = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_RACE);
                         if (mapValue == string.Empty)//vecchio parametro
                             mapValue = 5.0.ToString();
 
-                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_RACE, mapValue.ToString());
+                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_RACE, mapValue);
                         break;
                     case AppGlobals.MapId.Sport:
                         mapValue = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_SPORT);
                         if (mapValue == string.Empty)
                             mapValue = 5.0.ToString();
 
-                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_SPORT, mapValue.ToString());
+                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_SPORT, mapValue);
                         break;
                     case AppGlobals.MapId.Eco:
                         mapValue = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_ECO);
                         if (mapValue == string.Empty)
                             mapValue = 5.0.ToString();
 
-                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_ECO, mapValue.ToString());
+                        AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_ECO, mapValue);
                         break;
                 }
 
@@ -496,104 +496,104 @@ namespace PelreRa
                 string value;
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_1);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_1, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_1, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_2);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_2, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_2, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_3);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_3, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_3, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_4);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_4, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_4, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_5);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_5, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_5, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_6);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_6, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_6, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_7);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_7, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_7, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_8);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_8, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_8, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_1);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_1, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_1, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_2);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_2, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_2, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_3);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_3, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_3, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_4);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_4, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_4, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_5);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_5, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_5, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_6);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_6, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_6, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_7);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_7, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_7, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_8);
                 value = (value == string.Empty) ? 0.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_8, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_POWER_TURBO_VALUE_8, value);
 
                 // Defaults: fuel quality 50, air temperature 35, hygrometric rate 50, heating 0,
                 // chip on 1, last lock 0, audio 0.
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_FUEL_QUALITY);
                 value = (value == string.Empty) ? AppGlobals.DEFAULT_FUEL_QUALITY.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_FUEL_QUALITY, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_FUEL_QUALITY, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_AIR_TEMPERATURE);
                 value = (value == string.Empty) ? AppGlobals.DEFAULT_AIR_TEMP.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_AIR_TEMPERATURE, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_AIR_TEMPERATURE, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_HYGROMETRIC_RATE);
                 value = (value == string.Empty) ? AppGlobals.DEFAULT_HYG_RATE.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_HYGROMETRIC_RATE, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_HYGROMETRIC_RATE, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_HEATING);
                 value = (value == string.Empty) ? AppGlobals.DEFAULT_HEATING.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_HEATING, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_HEATING, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_CHIP_ON_OFF);
                 value = (value == string.Empty) ? AppGlobals.DEFAULT_CHIP.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_CHIP_ON_OFF, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_CHIP_ON_OFF, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_LOCK_VALUE);
                 value = (value == string.Empty) ? AppGlobals.DEFAULT_LOCK.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_LAST_LOCK_VALUE, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_LAST_LOCK_VALUE, value);
 
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_IS_AUDIO_ENABLED);
                 value = (value == string.Empty) ? AppGlobals.DEFAULT_AUDIO.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_IS_AUDIO_ENABLED, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_IS_AUDIO_ENABLED, value);
 
                 //di transizione
                 value = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_DEMO_ACTIVE);
                 // A blank value counts as demo ("1"). AskFirstChoice overwrites it on first
                 // installation.
                 value = (value == string.Empty) ? AppGlobals.DEFAULT_DEMO.ToString() : value;
-                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_DEMO_ACTIVE, value.ToString());
+                AppSettingsHelper.SetStringSetting(AppSettingsHelper.KEY_DEMO_ACTIVE, value);
             }
             catch (Exception e)
             {
@@ -740,7 +740,6 @@ namespace PelreRa
             else
             {
                 // On a non-success status nothing is stored.
-                key = String.Empty;
                 await Application.Current.MainPage.DisplayAlert("Errore", "Connettersi a internet per scaricare i dati aggiornati. Chiudi l' app e riapri.", "Riprova");
             }
         }

@@ -151,8 +151,7 @@ namespace PelreRa.Helpers
         public static Guid CreatedUUID(string baseString, string idString)
         {
             idString = idString.Substring(idString.Length - 8);
-            var uuid = Guid.Parse(baseString.Replace("00000000", idString));
-            return uuid;
+            return Guid.Parse(baseString.Replace("00000000", idString));
         }
 
         /// <summary>

@@ -164,8 +164,7 @@ namespace PelreRa.Helpers
                 paramJob = new ParameterJobModel();
                 paramJob.ServiceUUID = serviceUUID;
                 paramJob.CharacteristicUUID = characteristicUUID;
-                DateTime? nullDateTime = sView.LastChange;
-                if (nullDateTime.HasValue == true)
+                if (sView.LastChange.HasValue == true)
                 {
                     if ((DateTime.Now - sView.LastChange).Value.TotalMilliseconds < 100)
                     {

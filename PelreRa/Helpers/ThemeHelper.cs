@@ -76,8 +76,7 @@ namespace PelreRa.Helpers
             try
             {
                 // Get the HttpClient to access the data and open the stream
-                HttpClient singleHttpClientInstance = _client;
-                using (Stream stream = await (await singleHttpClientInstance.GetAsync(urlToDownload)).EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
+                using (Stream stream = await (await _client.GetAsync(urlToDownload)).EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
                 {
                     FileInfo destfileinfo = new FileInfo(sDestinationPath);
                     using (var fileStream = destfileinfo.Create())
@@ -132,8 +131,6 @@ namespace PelreRa.Helpers
         // CHIAMATA PER DOWNLOAD E CREAZIONE FILE ZIP SCARICATO CHE CONTIENE TUTTI I FILE DEL TEMA
         public static async Task<bool> DownloadThemeHandler(string themeName, string downloadUrl, string pathTheme = null)
         {
-            string urlToDownload = downloadUrl;
-
             var themeTmpPath = pathTheme == null ? GetThemePath(themeName) : pathTheme;
 
             if (Directory.Exists(themeTmpPath))
@@ -152,10 +149,10 @@ namespace PelreRa.Helpers
             Directory.CreateDirectory(themeTmpPath);
 
             //get blob file name
-            string blobFileName = Path.GetFileName(urlToDownload);
+            string blobFileName = Path.GetFileName(downloadUrl);
             string fileZip = System.IO.Path.Combine(themeTmpPath, blobFileName);
 
-            if (!await CreateDownloadTask(urlToDownload, fileZip))
+            if (!await CreateDownloadTask(downloadUrl, fileZip))
                 return false;
 
             System.IO.Compression.ZipFile.ExtractToDirectory(fileZip, themeTmpPath, true);

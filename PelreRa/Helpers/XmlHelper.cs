@@ -42,8 +42,8 @@ namespace PelreRa.Helpers
                 IEnumerable<FaqModel> ord = from el in XDocument.Load(reader).Descendants("Faq")
                                             select new FaqModel
                                             {
-                                                Question = (string)el.Attribute("Question").Value,
-                                                Answer = (string)el.Attribute("Answer").Value
+                                                Question = el.Attribute("Question").Value,
+                                                Answer = el.Attribute("Answer").Value
                                             };
 
                 response = ord.ToList();

@@ -233,7 +233,7 @@ namespace PelreRa.ViewModels
            
             // Levels are saved as strings but read back as doubles and converted to int, so a
             // saved "7" loads as 7.
-            MapId localEnum = (MapId)int.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_MAP_SELECTED).ToString());
+            MapId localEnum = (MapId)int.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_MAP_SELECTED));
             
             switch (localEnum)
             {
@@ -306,8 +306,7 @@ namespace PelreRa.ViewModels
 
             // The vehicle write happens only when a device is connected; the mode is still saved
             // and shown without one.
-            var BT = BTDeviceBLEHelper.BTdeviceConnected;
-            if (BT != null)
+            if (BTDeviceBLEHelper.BTdeviceConnected != null)
             {
 
                 // The fourth argument carries the mode as its integer enum value, the same number
@@ -330,8 +329,7 @@ namespace PelreRa.ViewModels
             // The level is rounded to the nearest whole number before sending, e.g. 4.6 is sent as
             // 5.
             int value = (int)Math.Round(valuePar, 0);
-            var BT = BTDeviceBLEHelper.BTdeviceConnected;
-            if (BT != null)
+            if (BTDeviceBLEHelper.BTdeviceConnected != null)
             {
                 ControlLogicHelper.WriteValueGeneric(UUID_SERVICE_BASE_32, UUID_CHARACTERISTIC_LEVEL_PERC_32, 1, value, null, false);
             }
@@ -352,10 +350,9 @@ namespace PelreRa.ViewModels
                 if (AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_DEMO_ACTIVE) == "1")
                     themeName = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_THEME_DEMO_NAME);
             }
-            var themeConfFromDisk = ThemeHelper.GetThemeConfFromDisk<MappingViewThemeConf>(this.GetType().Name, themeName) as MappingViewThemeConf;
-            // If nothing is stored for this view and theme, the defaults come from a new
+                        // If nothing is stored for this view and theme, the defaults come from a new
             // MappingViewThemeConf.
-            var themeConf = themeConfFromDisk == null ? new MappingViewThemeConf() : themeConfFromDisk;
+            var themeConf = ThemeHelper.GetThemeConfFromDisk<MappingViewThemeConf>(this.GetType().Name, themeName) ?? new MappingViewThemeConf();
             themeConf.PopulateImages(this.GetType().Name, themeName);
             // ThemeConf is replaced here, and GetMapByCurrentSelected compares against its icon
             // objects, so CurrentMap must be set again afterwards. The GetCurrentMap call below

@@ -81,9 +81,8 @@ namespace PelreRa.ViewModels
             }
             // Settings are looked up by this class's type name, so renaming the class changes
             // which theme files are read.
-            var themeConfFromDisk = ThemeHelper.GetThemeConfFromDisk<SettingViewThemeConf>(this.GetType().Name, themeName) as SettingViewThemeConf;
-            // Falls back to defaults when no stored configuration exists for this view and theme.
-            var themeConf = themeConfFromDisk == null ? new SettingViewThemeConf() : themeConfFromDisk;
+                        // Falls back to defaults when no stored configuration exists for this view and theme.
+            var themeConf = ThemeHelper.GetThemeConfFromDisk<SettingViewThemeConf>(this.GetType().Name, themeName) ?? new SettingViewThemeConf();
             // Images have to be filled in before the copies below, or the icon properties would
             // take unpopulated sources.
             themeConf.PopulateImages(this.GetType().Name, themeName);

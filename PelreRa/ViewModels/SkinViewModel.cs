@@ -428,9 +428,7 @@ namespace PelreRa.ViewModels
                 }
             }
 
-            object confObj = ThemeHelper.GetThemeConfFromDisk<SkinThemeConf>(this.GetType().Name, themeName);
-
-            SkinThemeConf conf = confObj == null ? new SkinThemeConf() : (SkinThemeConf)confObj;
+            SkinThemeConf conf = ThemeHelper.GetThemeConfFromDisk<SkinThemeConf>(this.GetType().Name, themeName) ?? new SkinThemeConf();
             conf.PopulateImages(this.GetType().Name, themeName);
 
             ThemeConf = conf;

@@ -174,9 +174,7 @@ namespace PelreRa.ViewModels
                 }
             }
 
-            object confObj = ThemeHelper.GetThemeConfFromDisk<TemperatureViewThemeConf>(this.GetType().Name, themeName);
-
-            TemperatureViewThemeConf conf = confObj == null ? new TemperatureViewThemeConf() : (TemperatureViewThemeConf)confObj;
+            TemperatureViewThemeConf conf = ThemeHelper.GetThemeConfFromDisk<TemperatureViewThemeConf>(this.GetType().Name, themeName) ?? new TemperatureViewThemeConf();
             conf.PopulateImages(this.GetType().Name, themeName);
 
             ThemeConf = conf;

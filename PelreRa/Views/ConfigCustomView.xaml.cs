@@ -90,56 +90,52 @@ namespace PelreRa.Views
 
         public void BtnMinusLevelRail(object sender, EventArgs e)
         {
-            var MyLabel = LabelRPMRail;
-            int rpm = int.Parse(MyLabel.Text);
+            int rpm = int.Parse(LabelRPMRail.Text);
             // The level stays between 1 and _mainRef.MaxNumeroLivelli. The new level is stored
             // first, then shown, and then its power is loaded into view.
             if (rpm > AppGlobals.MIN_LEVEL)
             {
                 rpm--;
                 WriteAppSettingValue(AppSettingsHelper.KEY_LABEL_RAIL_VALUE, rpm.ToString());
-                SetDisplayValue(MyLabel, rpm.ToString());
+                SetDisplayValue(LabelRPMRail, rpm.ToString());
                 setDisplayPowerByLevel(rpm, true);
             }
         }
 
         public void BtnPlusLevelRail(object sender, EventArgs e)
         {
-            var MyLabel = LabelRPMRail;
-            int rpm = int.Parse(MyLabel.Text);
+            int rpm = int.Parse(LabelRPMRail.Text);
             // The upper bound comes from the main page, so the number of levels can differ from
             // the eight fields in the map.
             if (rpm < _mainRef.MaxNumeroLivelli)
             {
                 rpm++;
                 WriteAppSettingValue(AppSettingsHelper.KEY_LABEL_RAIL_VALUE, rpm.ToString());
-                SetDisplayValue(MyLabel, rpm.ToString());
+                SetDisplayValue(LabelRPMRail, rpm.ToString());
                 setDisplayPowerByLevel(rpm, true);
             }
         }
 
         public void BtnMinusLevelTurbo(object sender, EventArgs e)
         {
-            var MyLabel = LabelRPMTurbo;
-            int rpm = int.Parse(MyLabel.Text);
+            int rpm = int.Parse(LabelRPMTurbo.Text);
             if (rpm > AppGlobals.MIN_LEVEL)
             {
                 rpm--;
                 WriteAppSettingValue(AppSettingsHelper.KEY_LABEL_TURBO_VALUE, rpm.ToString());
-                SetDisplayValue(MyLabel, rpm.ToString());
+                SetDisplayValue(LabelRPMTurbo, rpm.ToString());
                 setDisplayPowerByLevel(rpm, false);
             }
         }
 
         public void BtnPlusLevelTurbo(object sender, EventArgs e)
         {
-            var MyLabel = LabelRPMTurbo;
-            int rpm = int.Parse(MyLabel.Text);
+            int rpm = int.Parse(LabelRPMTurbo.Text);
             if (rpm < _mainRef.MaxNumeroLivelli)
             {
                 rpm++;
                 WriteAppSettingValue(AppSettingsHelper.KEY_LABEL_TURBO_VALUE, rpm.ToString());
-                SetDisplayValue(MyLabel, rpm.ToString());
+                SetDisplayValue(LabelRPMTurbo, rpm.ToString());
                 setDisplayPowerByLevel(rpm, false);
             }
         }
@@ -149,17 +145,14 @@ namespace PelreRa.Views
         /// </summary>
         public void BtnMinusPowerRail(object sender, EventArgs e)
         {
-            var MyLabelRail = LabelRPMRail;
-            var MyLabelPower = LabelPowerRail;
-            string valueLabelPower = MyLabelPower.Text;
-            int rpm = int.Parse(MyLabelRail.Text);
-            int power = int.Parse(valueLabelPower);
+            int rpm = int.Parse(LabelRPMRail.Text);
+            int power = int.Parse(LabelPowerRail.Text);
             // Power is kept in 0..9, the same range as maxPower used by the charts. A press at
             // either end does nothing.
             if (power > AppGlobals.MIN_POWER)
             {
                 power--;
-                SetDisplayValue(MyLabelPower, power.ToString());
+                SetDisplayValue(LabelPowerRail, power.ToString());
                 // The key is built from the selected level, so level 3 writes
                 // "key_power_rail_value_3". ValuesFromAppSettings must read back the same key for
                 // each level.
@@ -174,15 +167,12 @@ namespace PelreRa.Views
 
         public void BtnPlusPowerRail(object sender, EventArgs e)
         {
-            var MyLabelRail = LabelRPMRail;
-            var MyLabelPower = LabelPowerRail;
-            string valueLabelPower = MyLabelPower.Text;
-            int rpm = int.Parse(MyLabelRail.Text);
-            int power = int.Parse(valueLabelPower);
+            int rpm = int.Parse(LabelRPMRail.Text);
+            int power = int.Parse(LabelPowerRail.Text);
             if (power < AppGlobals.MAX_POWER)
             {
                 power++;
-                SetDisplayValue(MyLabelPower, power.ToString());
+                SetDisplayValue(LabelPowerRail, power.ToString());
                 WriteAppSettingValue("key_power_rail_value_" + rpm, power.ToString());
                 WriteRailValues(rpm, power);
                 WriteValuesCustom();
@@ -195,15 +185,12 @@ namespace PelreRa.Views
         /// </summary>
         public void BtnMinusPowerTurbo(object sender, EventArgs e)
         {
-            var MyLabelTurbo = LabelRPMTurbo;
-            var MyLabelPower = LabelPowerTurbo;
-            string valueLabelPower = MyLabelPower.Text;
-            int rpm = int.Parse(MyLabelTurbo.Text);
-            int power = int.Parse(valueLabelPower);
+            int rpm = int.Parse(LabelRPMTurbo.Text);
+            int power = int.Parse(LabelPowerTurbo.Text);
             if (power > AppGlobals.MIN_POWER)
             {
                 power--;
-                SetDisplayValue(MyLabelPower, power.ToString());
+                SetDisplayValue(LabelPowerTurbo, power.ToString());
                 WriteAppSettingValue("key_power_turbo_value_" + rpm, power.ToString());
                 WriteTurboValues(rpm, power);
                 WriteValuesCustom();
@@ -212,15 +199,12 @@ namespace PelreRa.Views
 
         public void BtnPlusPowerTurbo(object sender, EventArgs e)
         {
-            var MyLabelTurbo = LabelRPMTurbo;
-            var MyLabelPower = LabelPowerTurbo;
-            string valueLabelPower = MyLabelPower.Text;
-            int rpm = int.Parse(MyLabelTurbo.Text);
-            int power = int.Parse(valueLabelPower);
+            int rpm = int.Parse(LabelRPMTurbo.Text);
+            int power = int.Parse(LabelPowerTurbo.Text);
             if (power < AppGlobals.MAX_POWER)
             {
                 power++;
-                SetDisplayValue(MyLabelPower, power.ToString());
+                SetDisplayValue(LabelPowerTurbo, power.ToString());
                 WriteAppSettingValue("key_power_turbo_value_" + rpm, power.ToString());
                 WriteTurboValues(rpm, power);
                 WriteValuesCustom();
@@ -237,7 +221,7 @@ namespace PelreRa.Views
         {
             // Pads to two digits, so 5 is shown as "05". int.Parse in the button handlers reads it
             // back as 5.
-            label.Text = value.ToString().PadLeft(2, '0');
+            label.Text = value.PadLeft(2, '0');
         }
 
         /// <summary>

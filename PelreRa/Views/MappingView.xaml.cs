@@ -79,11 +79,11 @@ namespace PelreRa.Views
         /// </summary>
         private void SetValueLevelPerc()
         {
-            // The callback casts the value read to int and hands it to SetDisplayLevelPerc. That
-            // method stores it under the last saved mode.
+            // The callback hands the value read to SetDisplayLevelPerc. That method stores it under
+            // the last saved mode.
             ControlLogicHelper.ReadValueGeneric(AppGlobals.UUID_SERVICE_BASE_32,
                 AppGlobals.UUID_CHARACTERISTIC_LEVEL_PERC_32,
-                4, (x) => SetDisplayLevelPerc((int)x), null);
+                4, (x) => SetDisplayLevelPerc(x), null);
         }
 
         private void ChooseMapById(AppGlobals.MapId mapId)

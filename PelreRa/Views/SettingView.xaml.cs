@@ -226,12 +226,12 @@ namespace PelreRa.Views
         private void SwtOnOff_Toggled(System.Object sender, ToggledEventArgs e)
         {
             WriteOnOff(SwtOnOff.IsToggled);
-            _mainRef.chipOnOff = SwtOnOff.IsToggled ? true : false;
+            _mainRef.chipOnOff = SwtOnOff.IsToggled;
         }
 
         private async void SwtAudio_Toggled(System.Object sender, ToggledEventArgs e)
         {
-            Pages.MainPageApp.IsVoiceEnable = SwtVoice.IsToggled == true ? true : false;
+            Pages.MainPageApp.IsVoiceEnable = SwtVoice.IsToggled;
 
             if (SwtVoice.IsToggled)
             {
@@ -916,8 +916,6 @@ namespace PelreRa.Views
                         ControlLogicHelper.WriteValueGeneric(AppGlobals.UUID_SERVICE_BASE_32, AppGlobals.UUID_CHARACTERISTIC_LEVEL_PERC_32, 1, Int32.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_VALUE_ECO)), null, true);
                         break;
                 }
-
-                var powerValue = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_POWER_RAIL_VALUE_1);
 
                 var mapValues = _mainRef.GetMapValues(mapTypeId);
                 // Only a device named exactly "norrivan_app2" gets all 8 rail and 8 turbo levels. Every

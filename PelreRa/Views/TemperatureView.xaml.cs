@@ -100,8 +100,6 @@ namespace PelreRa.Views
 
         private void ReadValueHeating()
         {
-            var strValue = AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_HEATING);
-            // Reads the same key a second time and parses that copy; strValue is not used.
             int iDispalyHeatingMin = int.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_HEATING));
             SetDisplayHeatingValue(iDispalyHeatingMin);
         }
