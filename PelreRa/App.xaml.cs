@@ -221,28 +221,28 @@ namespace PelreRa
         {
             // This is null when the settings view has not been created. Polling stops in the
             // background and OnResume restarts it.
-            SettingView SettingView = (SettingView)_mainPage.GetContentViewByName(typeof(SettingView).Name);
-            if (SettingView != null)
+            SettingView settingView = (SettingView)_mainPage.GetContentViewByName(typeof(SettingView).Name);
+            if (settingView != null)
             {
-                SettingView.SetReadSystemBluetoothStatusLoop(false);
+                settingView.SetReadSystemBluetoothStatusLoop(false);
             }
         }
 
         protected override async void OnResume()
         {
 
-            SettingView SettingView = (SettingView)_mainPage.GetContentViewByName(typeof(SettingView).Name);
+            SettingView settingView = (SettingView)_mainPage.GetContentViewByName(typeof(SettingView).Name);
 
-            if (SettingView != null)
+            if (settingView != null)
             {
                 // The status is read at once, then the loop stopped in OnSleep is restarted.
-                SettingView.ForceReadSystemBluetoothStatus(true);
-                SettingView.SetReadSystemBluetoothStatusLoop(true);
+                settingView.ForceReadSystemBluetoothStatus(true);
+                settingView.SetReadSystemBluetoothStatusLoop(true);
 
                 // A scan starts only when no device is connected.
                 if (BTDeviceBLEHelper.BTdeviceConnected == null)
                 {
-                    await SettingView.StartScanJob();
+                    await settingView.StartScanJob();
                 }
             }
         }
@@ -645,10 +645,10 @@ namespace PelreRa
                 using Stream stream = assembly.GetManifestResourceStream(resourceID);
                 FileInfo destFile = new FileInfo(System.IO.Path.Combine(mydocs, AppGlobals.LIST_SKINS)); // destinazione
 
-                using (FileStream csvFile = destFile.Create())
+                using (FileStream jsonFile = destFile.Create())
                 {
                     stream.Position = 0;
-                    stream.CopyTo(csvFile);
+                    stream.CopyTo(jsonFile);
                 }
             }
         }
@@ -677,10 +677,10 @@ namespace PelreRa
             FileInfo destFile = new FileInfo(dest); // destinazione
 
             // Create truncates, so a previous copy is fully replaced.
-            using (FileStream csvFile = destFile.Create())
+            using (FileStream jsonFile = destFile.Create())
             {
                 stream.Position = 0;
-                stream.CopyTo(csvFile);
+                stream.CopyTo(jsonFile);
             }
 
             MapSettings personalizedMapInfos;

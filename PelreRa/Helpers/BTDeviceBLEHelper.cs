@@ -173,44 +173,44 @@ namespace PelreRa.Helpers
                         {
                             // The first job is processed and then removed, whether it succeeds or
                             // the characteristic is not found.
-                            var ParaModel = ListQueueCharac.First();
+                            var paramJob = ListQueueCharac.First();
 
-                            var Characteristic = await GetCharacteristic(ParaModel.ServiceUUID, ParaModel.CharacteristicUUID);
+                            var Characteristic = await GetCharacteristic(paramJob.ServiceUUID, paramJob.CharacteristicUUID);
                             if (Characteristic != null)
                             {
-                                if (ParaModel.LenghtPar != null)
+                                if (paramJob.LenghtPar != null)
                                 {
                                     // READ
                                     var result = await Characteristic.ReadAsync();
                                     // A short read is zero-padded up to LenghtPar; a longer read
                                     // is kept as is.
-                                    if (result.Length < ParaModel.LenghtPar.Value)
+                                    if (result.Length < paramJob.LenghtPar.Value)
                                     {
-                                        var refactorResult = new byte[ParaModel.LenghtPar.Value];
+                                        var refactorResult = new byte[paramJob.LenghtPar.Value];
                                         result.CopyTo(refactorResult, 0);
                                         result = refactorResult;
                                     }
-                                    ParaModel.NewValue = result;
-                                    ControlLogicHelper.CompleteRead(ParaModel);
+                                    paramJob.NewValue = result;
+                                    ControlLogicHelper.CompleteRead(paramJob);
                                 }
                                 else
                                 {
                                     //WRITE
                                     if (Characteristic.CanWrite == true)
                                     {
-                                        await Characteristic.WriteAsync(ParaModel.NewValue);
+                                        await Characteristic.WriteAsync(paramJob.NewValue);
                                     }
                                 }
 
-                                ListQueueCharac.Remove(ParaModel);
+                                ListQueueCharac.Remove(paramJob);
                             }
                             else
                             {
-                                ListQueueCharac.Remove(ParaModel);
+                                ListQueueCharac.Remove(paramJob);
                             }
 
 
-                            ParaModel = null;
+                            paramJob = null;
                         }
                     }
                     else
@@ -224,12 +224,12 @@ namespace PelreRa.Helpers
                 {
                     // The failing job's characteristic is logged and the job removed, so one bad
                     // job cannot block the queue forever.
-                    var dz = new Dictionary<string, string>();
+                    var properties = new Dictionary<string, string>();
                     if (ListQueueCharac.Count() > 0)
                     {
-                        dz.Add("CharacteristicUUID", ListQueueCharac.First().CharacteristicUUID);
+                        properties.Add("CharacteristicUUID", ListQueueCharac.First().CharacteristicUUID);
                     }
-                    Crashes.TrackError(ex, dz);
+                    Crashes.TrackError(ex, properties);
                     if (ListQueueCharac.Count() > 0)
                     {
                         ListQueueCharac.Remove(ListQueueCharac.First());

@@ -330,7 +330,7 @@ namespace PelreRa.Helpers
 
         public static double RefactorVariableValues(double inputValue, MainPageApp mainApp)
         {
-            double perError = mainApp.GetLevelPerc();
+            double levelPerc = mainApp.GetLevelPerc();
             double airTemper = mainApp.GetValueAirTemperature();
             double hygRate = mainApp.GetValueHygRate();
             double quality = mainApp.GetValueFuelQuality();
@@ -338,8 +338,8 @@ namespace PelreRa.Helpers
             int tempCoefficient = 25;
             double hygrCoefficient = 100 - (hygRate * tempCoefficient / 100);
             double qualityCoefficient = 100 - tempCoefficient + (quality * tempCoefficient / 100);
-            double altCoefficient = 100 - (airTemper * tempCoefficient / 100);
-            return ((inputValue) * perError / 10 * altCoefficient / 100 * hygrCoefficient / 100 * qualityCoefficient / 100);
+            double airCoefficient = 100 - (airTemper * tempCoefficient / 100);
+            return ((inputValue) * levelPerc / 10 * airCoefficient / 100 * hygrCoefficient / 100 * qualityCoefficient / 100);
         }
 
     }

@@ -131,31 +131,31 @@ namespace PelreRa.Helpers
         // CHIAMATA PER DOWNLOAD E CREAZIONE FILE ZIP SCARICATO CHE CONTIENE TUTTI I FILE DEL TEMA
         public static async Task<bool> DownloadThemeHandler(string themeName, string downloadUrl, string pathTheme = null)
         {
-            var themeTmpPath = pathTheme == null ? GetThemePath(themeName) : pathTheme;
+            var themeFolder = pathTheme == null ? GetThemePath(themeName) : pathTheme;
 
-            if (Directory.Exists(themeTmpPath))
+            if (Directory.Exists(themeFolder))
             {
                 //delete directory
-                Directory.Delete(themeTmpPath, true);
+                Directory.Delete(themeFolder, true);
             }
 
-            if (File.Exists(themeTmpPath))
+            if (File.Exists(themeFolder))
             {
                 //delete file
-                File.Delete(themeTmpPath);
+                File.Delete(themeFolder);
             }
 
             //create new folder
-            Directory.CreateDirectory(themeTmpPath);
+            Directory.CreateDirectory(themeFolder);
 
             //get blob file name
             string blobFileName = Path.GetFileName(downloadUrl);
-            string fileZip = System.IO.Path.Combine(themeTmpPath, blobFileName);
+            string fileZip = System.IO.Path.Combine(themeFolder, blobFileName);
 
             if (!await CreateDownloadTask(downloadUrl, fileZip))
                 return false;
 
-            System.IO.Compression.ZipFile.ExtractToDirectory(fileZip, themeTmpPath, true);
+            System.IO.Compression.ZipFile.ExtractToDirectory(fileZip, themeFolder, true);
 
             return true;
         }

@@ -39,14 +39,14 @@ namespace PelreRa.Helpers
 
                 var readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null, CloseInput = true };
                 using XmlReader reader = XmlReader.Create(stream, readerSettings);
-                IEnumerable<FaqModel> ord = from el in XDocument.Load(reader).Descendants("Faq")
+                IEnumerable<FaqModel> faqList = from el in XDocument.Load(reader).Descendants("Faq")
                                             select new FaqModel
                                             {
                                                 Question = el.Attribute("Question").Value,
                                                 Answer = el.Attribute("Answer").Value
                                             };
 
-                response = ord.ToList();
+                response = faqList.ToList();
                 return response;
             }
             catch (Exception ex)

@@ -447,7 +447,7 @@ namespace PelreRa.Pages
         #region DEMO
 
         double railMaxValue, railCurrentValue, railIncMaxValue, railIncCurrentValue, turboMaxValue, turboCurrentValue, turboIncMaxValue, turboIncCurrentValue;
-        System.Timers.Timer t;
+        System.Timers.Timer _demoTimer;
         public bool demoMode { get; set; }
         /// <summary>
         /// Starts a 100 ms repeating timer and resets every gauge value to 0. Any earlier timer is
@@ -464,13 +464,13 @@ namespace PelreRa.Pages
             turboCurrentValue = 0;
             turboIncMaxValue = 0;
             turboIncCurrentValue = 0;
-            if (t != null)
-                t.Dispose();
-            t = new System.Timers.Timer();
-            t.AutoReset = true;
-            t.Interval = 100;
-            t.Elapsed += T_Elapsed;
-            t.Start();
+            if (_demoTimer != null)
+                _demoTimer.Dispose();
+            _demoTimer = new System.Timers.Timer();
+            _demoTimer.AutoReset = true;
+            _demoTimer.Interval = 100;
+            _demoTimer.Elapsed += DemoTimer_Elapsed;
+            _demoTimer.Start();
 
             this.MoveArrows();
         }
@@ -547,12 +547,12 @@ namespace PelreRa.Pages
         /// The timer stops itself on the first tick after demoMode goes false, but it is not
         /// disposed.
         /// </summary>
-        private void T_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void DemoTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             if (demoMode)
                 MoveArrows();
             else
-                t.Stop();
+                _demoTimer.Stop();
         }
 
         #endregion

@@ -185,18 +185,18 @@ namespace PelreRa.ViewModels
         /// </summary>
         private MapId GetMapByCurrentSelected()
         {
-            MapId local = MapId.Race;
+            MapId selectedMap = MapId.Race;
 
             if (CurrentMap == ThemeConf.EcoIconSource)
-                local = MapId.Eco;
+                selectedMap = MapId.Eco;
              else if (CurrentMap == ThemeConf.SportIconSource)
-                local = MapId.Sport;
+                selectedMap = MapId.Sport;
              else if (CurrentMap == ThemeConf.RacePlusIconSource)
-                local = MapId.RacePlus;
+                selectedMap = MapId.RacePlus;
              else if (CurrentMap == ThemeConf.CustomIconSource)
-                local = MapId.Custom;
+                selectedMap = MapId.Custom;
 
-            return local;
+            return selectedMap;
         }
         /// <summary>
         /// Each mode has its own settings key, so changing the level in one mode leaves the saved
@@ -233,9 +233,9 @@ namespace PelreRa.ViewModels
            
             // Levels are saved as strings but read back as doubles and converted to int, so a
             // saved "7" loads as 7.
-            MapId localEnum = (MapId)int.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_MAP_SELECTED));
+            MapId lastMap = (MapId)int.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_MAP_SELECTED));
             
-            switch (localEnum)
+            switch (lastMap)
             {
                 case MapId.Eco:
                     CurrentMap = ThemeConf.EcoIconSource;
@@ -364,8 +364,8 @@ namespace PelreRa.ViewModels
 
             // Parses without a guard, so a missing or non-numeric last-mode setting throws here,
             // including when called from the constructor before its try block.
-            MapId localEnum = (MapId)int.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_MAP_SELECTED));
-            GetCurrentMap(localEnum);
+            MapId lastMap = (MapId)int.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_LAST_MAP_SELECTED));
+            GetCurrentMap(lastMap);
         }
     }
 }

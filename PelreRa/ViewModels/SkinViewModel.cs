@@ -151,11 +151,11 @@ namespace PelreRa.ViewModels
                             Skins.Add(s);
                             // This moves every item back to the index it already holds, so the
                             // order of Skins stays the same as in the file.
-                            List<Skin> tmpControls = new List<Skin>(Skins);
+                            List<Skin> skinsCopy = new List<Skin>(Skins);
 
-                            for (int i = 0; i < tmpControls.Count; i++)
+                            for (int i = 0; i < skinsCopy.Count; i++)
                             {
-                                this.Skins.Move(this.Skins.IndexOf(tmpControls[i]), i);
+                                this.Skins.Move(this.Skins.IndexOf(skinsCopy[i]), i);
                             }
                         }
                     }

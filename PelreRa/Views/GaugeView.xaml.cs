@@ -162,10 +162,10 @@ namespace PelreRa.Views
                     _startAngle = ImgArrow.Rotation;
                     break;
                 case GestureStatus.Running:
-                    const double validity = 0.8;
+                    const double degreesPerPixel = 0.8;
                     // Each pixel of horizontal drag turns the needle 0.8 degrees, measured from
                     // the angle captured at Started. A 100 px drag to the right from 8 gives 88.
-                    double tmpAngle = _startAngle + (e.TotalX * validity);
+                    double tmpAngle = _startAngle + (e.TotalX * degreesPerPixel);
                     // Angles outside 8..172 are ignored, so the needle stays at its last in-range
                     // angle rather than clamping to the limit.
                     if (tmpAngle >= MIN_ROTATION_VALUE && tmpAngle <= MAX_ROTATION_VALUE)
@@ -189,11 +189,11 @@ namespace PelreRa.Views
             return ((tmpValue - _minValue) * _totalRotationValue / (_maxValue - _minValue)) + MIN_ROTATION_VALUE;
         }
 
-        private double CalculateValueByRotate(double tmpValue)
+        private double CalculateValueByRotate(double rotation)
         {
             // Inverse of CalculateRotateByValue: 90 degrees with 0..100 gives (90 - 8) *
             // 100 / 164 = 50.
-            return ((tmpValue - MIN_ROTATION_VALUE) * (_maxValue - _minValue) / _totalRotationValue) + _minValue;
+            return ((rotation - MIN_ROTATION_VALUE) * (_maxValue - _minValue) / _totalRotationValue) + _minValue;
         }
     }
 }

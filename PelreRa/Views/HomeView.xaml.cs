@@ -172,13 +172,13 @@ namespace PelreRa.Views
         /// stops at full scale. For example, with TotalRotation 270 and ArrowPressureMin -135, a
         /// value of 50 gives 0 and 150 gives 135.
         /// </summary>
-        private double CalculateRotate(double tmpValue)
+        private double CalculateRotate(double percent)
         {
-            if(tmpValue > 100)
+            if(percent > 100)
 			{
-                tmpValue = 100;
+                percent = 100;
 			}
-            return (tmpValue * _viewModel.ThemeConf.TotalRotation / 100) + _viewModel.ThemeConf.ArrowPressureMin;
+            return (percent * _viewModel.ThemeConf.TotalRotation / 100) + _viewModel.ThemeConf.ArrowPressureMin;
         }
 
     }

@@ -77,10 +77,10 @@ namespace PelreRa.Views
 
         public void ReadValueSliderFuelQuality()
         {
-            int iDisplayTemperature = int.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_FUEL_QUALITY));
+            int iDisplayFuelQuality = int.Parse(AppSettingsHelper.GetStringSetting(AppSettingsHelper.KEY_FUEL_QUALITY));
             // The stored value is passed through RefactorValueRead before it is handed to the
             // slider.
-            var resultatRead = ControlLogicHelper.RefactorValueRead(UUIDHelper.UUID_FUEL_QUALITY, iDisplayTemperature);
+            var resultatRead = ControlLogicHelper.RefactorValueRead(UUIDHelper.UUID_FUEL_QUALITY, iDisplayFuelQuality);
             _svFuelQuality.SetSliderValue(resultatRead);
         }
 
