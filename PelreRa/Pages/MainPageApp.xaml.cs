@@ -108,7 +108,7 @@ namespace PelreRa.Pages
 
             // On iOS the buttons get a small non-zero opacity instead of 0, and the page gets 30
             // units of top padding.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 BtnHome.Opacity = .02;
                 BtnMapping.Opacity = .02;

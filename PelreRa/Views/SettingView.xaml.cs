@@ -505,7 +505,7 @@ namespace PelreRa.Views
 
 				BtnBluetooth.IsEnabled = false;
 				BtnBluetooth.Text = "SEARCHING...";
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     // On Android, the location service may be needed for BLE scans, so the user is
                     // warned but the scan still starts.
