@@ -68,7 +68,7 @@ namespace PelreRa.Tests
                 stored["key_is_audio_enabled"] = "1";
                 folder.WriteSettings(stored, "3.6.3");
                 Assert.Contains("#BtnBluetooth \"SEARCHING...\"", phone.Tap("#BtnBluetooth"));
-                Assert.Contains("bt device: norrivan_app2", phone.Screen);
+                phone.WaitFor("bt device: norrivan_app2");
                 phone.WaitFor("board <- 0x76a63823 00");
                 foreach (var write in new[] { "0x24cb188d 02", "0x5277d092 05", "0xe21ee8c6 01000000", "0xe21ee887 01000000",
                     "0xcd2f12b2 32000000", "0xd29b5427 0f000000", "0xe53a9109 32000000", "0xb534eab9 00000000", "0x08070893 01" })
