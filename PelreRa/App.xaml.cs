@@ -701,8 +701,7 @@ namespace PelreRa
 
         private void CreateDirectoryDemo()
         {
-            var mydocs = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments); //Documents folder
-            mydocs = Path.Combine(mydocs, ThemeHelper.THEME_SUBFOLDER, ThemeHelper.DEMO_SUBFOLDER);
+            var mydocs = ThemeHelper.GetFolderThemePathDemo();
 
             if (!Directory.Exists(mydocs))
             {
